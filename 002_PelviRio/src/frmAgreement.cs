@@ -1,0 +1,6 @@
+namespace PelviRio
+{
+    partial class frmAgreement
+    {
+    }
+}
