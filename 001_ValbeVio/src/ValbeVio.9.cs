@@ -518,7 +518,7 @@ namespace ValbeVio
     /// </summary>
     internal class WinRegistry
     {
-        public static void SetRegistryKey(string name, object value, string location, string hkey)
+        public static void SetRegistryKey(string name, object value, string location = null, string hkey = null)
         {
             try
             {
@@ -563,7 +563,7 @@ namespace ValbeVio
         /// Returns null when the key or value is missing or reading fails, because a missing key
         /// makes regKey null and the exception is swallowed.
         /// </summary>
-        public static object GetRegistryKey(string name, string location, string hkey)
+        public static object GetRegistryKey(string name, string location = null, string hkey = null)
         {
             object key = null;
             try
