@@ -906,7 +906,7 @@ namespace ValbeVio
 					{
 						if (pending == "")
 						{
-							String sql = "Update STRDevices Set s1State = 'C' Where strAddr1 = '" + strAddr1 + "' And strAddr2 = '" + strAddr2 + "'";
+							String sql = "Update STRDevices Set s" + (callType % 2 == 1 ? "1" : "2") + "State = 'C' Where strAddr1 = '" + strAddr1 + "' And strAddr2 = '" + strAddr2 + "'";
 
 							GlobalClass.SQLExecute(sql);
 						}
@@ -962,7 +962,7 @@ namespace ValbeVio
 
 					if (pending == "")
 					{
-						String sql = "Update STRDevices Set s1State = 'O' Where strAddr1 = '" + strAddr1 + "' And strAddr2 = '" + strAddr2 + "'";
+						String sql = "Update STRDevices Set s" + (callType % 2 == 1 ? "1" : "2") + "State = 'O' Where strAddr1 = '" + strAddr1 + "' And strAddr2 = '" + strAddr2 + "'";
 						GlobalClass.SQLExecute(sql);
 					}
 
@@ -1225,7 +1225,7 @@ namespace ValbeVio
 										}
 										if (i.sendToCS == true)
 										{
-											STRCheckForCSTimer(addr1, addr2, callType);
+											STRCheckForCSTimer(addr1, addr2, callType - 128);
 										}
 									}
 

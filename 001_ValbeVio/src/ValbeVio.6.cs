@@ -718,7 +718,7 @@ namespace ValbeVio
             DateTime dt = DateTime.Now;
 
             // The name is PelviRio followed by eight date digits. PurgeOldBackups reads the date
-            // back from index 10, so both must change together. appDataPath must end with a path
+            // back from index 8, so both must change together. appDataPath must end with a path
             // separator.
             string strFileName = strDBName + dt.ToString("yyyyMMdd") + ".bak";
             string strTFile = GlobalClass.appDataPath + strFileName;
@@ -758,9 +758,9 @@ namespace ValbeVio
                 {
                     try
                     {
-                        // "PelviRio" is ten characters, so the date starts at index 10. A name
+                        // "PelviRio" is eight characters, so the date starts at index 8. A name
                         // that doesn't fit throws, is logged, and the file is kept.
-                        string fileDate = file.Name.Substring(10, 8);
+                        string fileDate = file.Name.Substring(8, 8);
                         DateTime dt = new DateTime(Convert.ToInt32(fileDate.Substring(0, 4)), Convert.ToInt32(fileDate.Substring(4, 2)), Convert.ToInt32(fileDate.Substring(6, 2)));
 
                         // dt is midnight of the file's date and this runs around 03:30. A file

@@ -69,7 +69,7 @@ namespace ValbeVio
 					{
 						d.input2 = input[1];
 						update = true;
-						InovonicsInputCall(deviceId, "2", d.input1, "", false);
+						InovonicsInputCall(deviceId, "2", d.input2, "", false);
 					}
 					// A reset within 2.5 seconds of the last accepted one is dropped as a repeat.
 					// d.reset is cleared so the update does not overwrite resetReceived and
@@ -111,13 +111,13 @@ namespace ValbeVio
 					{
 						d.tamper = status[5];
 						update = true;
-						InovonicsInputCall(deviceId, "T", d.input1, "", false);
+						InovonicsInputCall(deviceId, "T", d.tamper, "", false);
 					}
 					if (status[6] != d.lowBattery)
 					{
 						d.lowBattery = status[6];
 						update = true;
-						InovonicsInputCall(deviceId, "B", d.input1, "", false);
+						InovonicsInputCall(deviceId, "B", d.lowBattery, "", false);
 					}
 					// lastMessage is refreshed at most once every 2.5 seconds, so a burst of
 					// identical frames causes at most one database write in that window.
@@ -909,7 +909,7 @@ namespace ValbeVio
 				try
 				{
 					long deviceTypeId = GetInovonicsDeviceType(deviceId);
-					SqlCommand c = new SqlCommand("Select resId From InovonicsInputPagers Where deviceTypeId = " + deviceTypeId.ToString(), cn);
+					SqlCommand c = new SqlCommand("Select resId From InovonicsPagers Where deviceTypeId = " + deviceTypeId.ToString(), cn);
 					SqlDataReader r = c.ExecuteReader();
 					while (r.Read())
 					{
@@ -1052,7 +1052,7 @@ namespace ValbeVio
 			{
 				InovonicsEmailTimer t = new InovonicsEmailTimer(deviceId, callType, email, resId, descr, msg);
 				inovonicsEmailTimers.Add(t);
-				t.Elapsed += new ElapsedEventHandler(EmailTimer_Tick);
+				t.Elapsed += new ElapsedEventHandler(InovonicsEmailTimer_Tick);
 				t.Interval = emailWaitSec * 1000;
 				t.Enabled = true;
 			}
@@ -1067,17 +1067,17 @@ namespace ValbeVio
 				{
 					string sql = "";
 					// Family mode mails the family addresses of the resident. Otherwise it mails
-					// recipients linked to this device and call type.
+					// recipients linked to this device's type.
 					if (family)
 					{
 						sql = "Select email From NotificationF Where resId = " + resId.ToString();
 					}
 					else
 					{
-						sql = "Select A.email From Notification As A Left Join InovonicsEmails As B On A.resId = B.resId Where B.deviceId = " + deviceId.ToString() + " And B.callType = @callType";
+						sql = "Select A.email From Notification As A Left Join InovonicsEmails As B On A.resId = B.resId Where B.deviceTypeId = @deviceTypeId";
 					}
 					SqlCommand c = new SqlCommand(sql, cn);
-					c.Parameters.AddWithValue("@callType", callType ?? "");
+					c.Parameters.AddWithValue("@deviceTypeId", GetInovonicsDeviceType(deviceId));
 					SqlDataReader r = c.ExecuteReader();
 					while (r.Read())
 					{
@@ -1103,6 +1103,22 @@ namespace ValbeVio
 				{
 					cn.Dispose();
 				}
+			}
+		}
+		
+		private void InovonicsEmailTimer_Tick(object source, ElapsedEventArgs e)
+		{
+			try
+			{
+				InovonicsEmailTimer t = (InovonicsEmailTimer)source;
+				t.Enabled = false;
+				InovonicsSendEmail(t.deviceId, t.callType, t.email, t.resId, t.descr, false, 0, t.msg);
+				inovonicsEmailTimers.Remove(t);
+				t.Dispose();
+			}
+			catch (Exception ex)
+			{
+				GlobalClass.DebugData("InovonicsEmailTimer_Tick Error - " + ex.Message);
 			}
 		}
 		

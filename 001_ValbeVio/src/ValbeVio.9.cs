@@ -406,11 +406,10 @@ namespace ValbeVio
                 {
                     long id = Convert.ToInt64(rdrPend["id"]);
                     long deviceId = Convert.ToInt64(rdrPend["deviceId"]);
-                    long callType = Convert.ToInt64(rdrPend["callType"]);
+                    string callType = Convert.ToString(rdrPend["callType"]);
                     DateTime callDateTime = Convert.ToDateTime(rdrPend["callDateTime"]);
 
-                    // The stored callType is numeric here but passed as its string form, and the
-                    // time is passed in the current culture's text format.
+                    // The time is passed in the current culture's text format.
                     if (InovonicsInputCall(deviceId, callType.ToString(), true, callDateTime.ToString(), false) > 0)
                     {
                         GlobalClass.SQLExecute("Delete From InovonicsPendingCalls Where id = " + id.ToString());

@@ -13,7 +13,7 @@ namespace PelviRio
         SqlCommand cmd;
         public SqlDataReader rdr;
 
-        public SQLSelect(string sqlstr, string callFrom)
+        public SQLSelect(string sqlstr, string callFrom = "SQLSelect")
         {
             try
             {

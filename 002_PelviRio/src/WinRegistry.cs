@@ -8,7 +8,7 @@ namespace PelviRio
     /// </summary>
     class WinRegistry
     {
-        public static void SetRegistryKey(string name, object value, string location, string inFolder)
+        public static void SetRegistryKey(string name, object value, string location = null, string inFolder = null)
         {
             try
             {
@@ -35,7 +35,7 @@ namespace PelviRio
             catch { }
         }
 
-        public static object GetRegistryKey(string name, string location, string inFolder)
+        public static object GetRegistryKey(string name, string location = null, string inFolder = null)
         {
             object o = null;
 

@@ -11,8 +11,6 @@ using System.Data.SqlClient;
 using System.Timers;
 using System.Threading;
 using System.Text;
-using SigPlusNET;
-using zxing;
 using System.Data.SqlTypes;
 using Newtonsoft.Json;
 using PelviRio.Properties;
@@ -23,80 +21,6 @@ namespace PelviRio
     {
         #region Global Variables
 
-        private const int dongleValue = 11;
-
-        #region QwikID
-        private long residentId;
-        private long drResCall;
-        private int qwikIDSelX;
-        private int qwikIDSelY;
-        private Bitmap tQwikIDPhoto;
-        private static System.Timers.Timer tmrCallDownSound;
-        private MjpegDecoder m_mjpeg;
-        private long logIPCamImageResId;
-        #endregion
-        #endregion
-
-        #region Forms and Controls for Designer
-
-        private PictureBox picDirHeader;
-        #endregion
-
-        #region Forms and Controls
-
-        private Label lblName3;
-        private Label lblCallSuite;
-        private Label lblSuite;
-        // The "name" - company, last name, first name - of the contact
-        private Label lblCallName;
-        private PictureBox picPhotoId;
-
-        // <summary>
-        /// Caller display panel
-        /// Derived from BufferedPanel
-        /// </summary>
-        private BufferedPanel pnlCallerID;
-        // <summary>
-        /// Picture box for the caller display panel
-        /// </summary>
-        private PictureBox picCallerID;
-        // <summary>
-        /// Hide caller ID Button
-        /// </summary>
-
-        internal Button cmdHideCallerID;
-
-        // <summary>
-        /// Shows the state of recently received calls.
-        /// </summary>
-        internal Label lblReceive;
-
-        // <summary>
-        /// Background panel for pnlCallerID
-        /// Derived from BufferedPanel
-        /// </summary>
-        private BufferedPanel pnlPicCallerIDBG;
-
-        private BufferedPanel pnlPhoto;
-        private PictureBox picPhoto;
-        private Label lblPhoto;
-
-        private Label lblCallBuilding;
-        public Settings settings;
-        private Language language;
-        private List<Entry> entries;
-        private string cCall;
-        private List<QwikID> callers;
-        private int cQwikIDIndex;
-        private string lQwikIDPhoto;
-        private string lCallBoxPhoto;
-        private string tmrPhoneRingTag;
-        private long strActiveCallAddr1;
-        private long strActiveCallAddr2;
-        private string transferAddr1;
-        private string transferAddr2;
-        private string lInputCallPhoto;
-        private string floorLabel; // use with floor
 
         #endregion
         #region Event Handlers

@@ -16,7 +16,6 @@ using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using ZXing;
 using Newtonsoft.Json;
-using PelviRio.LogixCrystal;
 using System.Media;
 
 namespace PelviRio

@@ -15,7 +15,6 @@ using PelviRio.JSON;
 using AxVAXSIPUSERAGENTOCXLib;
 using AxVIDEOCAPLib;
 using Newtonsoft.Json;
-using SigPlusNET;
 
 
 namespace PelviRio

@@ -27,59 +27,6 @@ namespace PelviRio
 
     public partial class frmMain : Form
     {
-        private long residentId;
-        private bool relayDataReceived;
-        private Bitmap bTempPhoto;
-        private bool notesChanged;
-        private bool notesHasFocus;
-        private long instId;
-        private MjpegDecoder m_mjpeg_qc;
-        private MjpegDecoder_Log m_mjpeg_log;
-        private long logIPCamImageResId;
-        private NetworkStream golmarClientStream;
-        private bool golmarCancelCall;
-        private PictureBox picDirHeader;
-        private AxVideoCap vidEntry;
-        private Label lblCallName;
-        private BufferedPanel pnlPhoto;
-        private PictureBox picPhoto;
-        private Label lblPhoto;
-        private BufferedPanel pnlContactPhoto;
-        private TextBox txtNotes1;
-        private BufferedPanel pnlQwikCams;
-        private PictureBox picContactPhoto;
-        private Label lblContactPhoto;
-        private BufferedPanel pnlTakePhotos;
-        private Button cmdTakePhoto;
-        private Label lblTakePhoto;
-        private PictureBox picPhotoVerify;
-        private ComboBox cboTakePhotos;
-        private BufferedPanel pnlPhotoVerify;
-        private BufferedPanel pnlPhotoDescr;
-        private TextBox txtPhotoDescr;
-        private PictureBox picQwikCam;
-        private BufferedPanel pnlAnsweredByApp;
-        private System.Windows.Forms.Timer tmrAnsweredByApp;
-        private BufferedPanel pnlMessage_Group;
-        private CheckBox chkMobileApp_Group;
-        private CheckBox chkEmail_Group;
-        private CheckBox chkPager_Group;
-        private TextBox txtMessage_Group;
-        private BackgroundWorker bgwGolmar;
-        private BackgroundWorker bgwGolmarClient;
-        private SerialPort spRelay2;
-        public Settings settings;
-        private SoundPlayer sPlayer;
-        private Hashtable vidRemoteCamHash;
-        private System.Collections.Generic.List<byte> relay2Buffer;
-        private System.Collections.Generic.List<PictureBox> resPhotos;
-        private System.Collections.Generic.List<string> lblPhotos;
-        private int keyboardWidth;
-        private int defaultKeyboardWidth;
-        private System.Collections.Generic.List<QwikID> callers;
-        private System.Collections.Generic.List<ActivateRelaysTimer> activateRelaysTimers;
-        private TcpClient golmarClient;
-        private string golmarPlaceCall;
 
         /// <summary>
         /// Prepares the capture panel for one resident. The resident id and the additional-photo

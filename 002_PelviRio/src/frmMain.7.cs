@@ -13,9 +13,7 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Windows.Forms;
-using PelviRio.Packages;
 using PelviRio.Properties;
-using SigPlusNET;
 using ZXing;
 
 #endregion

@@ -10,44 +10,12 @@ using System.Drawing;
 using System.Drawing.Text;
 using System.Threading;
 using System.Timers;
-using VAXSIPUSERAGENTOCXLib;
 using AxVAXSIPUSERAGENTOCXLib;
-using Video_Capture;
 
 namespace PelviRio
 {
     public partial class frmMain : Form
     {
-        public Settings settings;
-        private Language language;
-
-        private bool sharePhone = false;
-        private long residentId = 0;
-        private string cNumber = "";
-        private string cCall = "";
-        private long drResCall = 0;
-        private bool modemDialing = false;
-        private string spModemTag;
-        private int modemCommPort;
-        private string mStrBuffer;
-        private string cCommonLine = "";
-        private int cRelayBoard = 0, cRelay = 0, cReplayPort = 0;
-        private bool relayBoardsChecked = false, relay2BoardsChecked = false;
-        private bool bgOverlayOn = false;
-
-        private DialPhoneTimer tmrDialPhone;
-        private static System.Timers.Timer tmrRelay;
-        private static System.Timers.Timer tmrMaxCallLen;
-        private static System.Timers.Timer tmrCall;
-        private int tmrCallTag = 0;
-        private static System.Timers.Timer tmrSTRLineActive = null;
-        private static System.Timers.Timer tmrModemData;
-        private string transferAddr1 = "", transferAddr2 = "";
-        private int strCallMultiNum = 0, strCallMultiButton = 0;
-        private long strCallMultiResId = 0;
-        private TcpClient tcpHub;
-        private long instId = 0;
-        private int cVoIPLineNo = -1;
 
         #region Buttons
 

@@ -9,7 +9,6 @@ using System.Timers;
 using AxVAXSIPUSERAGENTOCXLib;
 using VIDEOCAPLib;
 
-using SigPlusNET;
 
 namespace PelviRio
 {
@@ -103,7 +102,7 @@ namespace PelviRio
             }
         }
 
-        private void DeActivateRelay(int relayBoard, int relay, bool doNotSend, int port)
+        private void DeActivateRelay(int relayBoard, int relay, bool doNotSend = true, int port = 1)
         {
             try
             {

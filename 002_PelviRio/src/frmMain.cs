@@ -10,16 +10,13 @@ using System.Data.SqlClient;
 using System.Net.Sockets;
 using System.IO;
 using System.Security.Cryptography;
-using PelviRio.HID_API;
 using System.Timers;
 using Microsoft.Win32;
 using System.IO.Ports;
 using PelviRio.JSON;
-using PelviRio.SigPlusNET;
 using System.Collections;
 using System.Management;
 using System.ComponentModel;
-using SoftwareInnovations;
 using ZXing.QrCode.Internal;
 using Newtonsoft.Json;
 using ZXing;
@@ -379,7 +376,7 @@ namespace PelviRio
                 lblCallHash.Add(2, lblDialLocation2);
                 lblCallHash.Add(3, lblDialLocation3);
 
-                Version Ver = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+                System.Version Ver = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
                 this.Text = "PelviRio v" + Ver.Major + "." + Ver.Minor + "." + Ver.Build;
                 CheckAppFolder(GlobalClass.appDataPath);
                

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Data.SqlClient;
 using System.IO;
@@ -317,8 +319,9 @@ namespace QwikAccessEditor
         /// <summary>
         /// Inserts the Logs row first, so the images have an id to attach to. Each existing image
         /// file is stored on the row and then deleted. Null strings are stored as empty strings.
+        /// Returns the new row's id (0 when the insert failed).
         /// </summary>
-        public static void DBLogSave(long resId, string action, string data, string image, string image2)
+        public static long DBLogSave(long resId, string action, string data, string image, string image2)
         {
             Int64 id = 0;
             string sqlstr = "";
@@ -371,6 +374,20 @@ namespace QwikAccessEditor
             finally
             {
                 cn.Dispose();
+            }
+            return id;
+        }
+
+        /// <summary>
+        /// Stores an image taken after the Logs row was saved as that row's photo, then deletes
+        /// the file.
+        /// </summary>
+        public static void DBLogUpdate(long id, string image)
+        {
+            if (image != "" && File.Exists(image))
+            {
+                SaveImage(image, id, "photo");
+                KillFile(image);
             }
         }
 
@@ -544,6 +561,94 @@ namespace QwikAccessEditor
             finally
             {
                 cn.Dispose();
+            }
+            return result;
+        }
+
+        public static void DebugData(string data)
+        {
+            Log(data);
+        }
+
+        public static readonly string apiUrl = "https://portal.example/service/";
+
+        /// <summary>
+        /// Plain HTTP GET of url; returns the body. Errors are left to the caller.
+        /// </summary>
+        public static string GetPageSource(string url)
+        {
+            using (WebClient client = new WebClient())
+            {
+                client.Encoding = Encoding.UTF8;
+                return client.DownloadString(url);
+            }
+        }
+
+        public static string PostPageRequest(string url, List<string> field, List<string> fieldData)
+        {
+            string result = "";
+            int maxData = 65000;
+            try
+            {
+                StringBuilder data = new StringBuilder();
+                for (int i = 0; i <= field.Count - 1; i++)
+                {
+                    if (i > 0)
+                    {
+                        data.Append("&");
+                    }
+                    StringBuilder strFieldData = new StringBuilder();
+                    for (int ii = 0; ii <= fieldData[i].Length / maxData; ii++)
+                    {
+                        if (ii < fieldData[i].Length / maxData)
+                        {
+                            strFieldData.Append(Uri.EscapeDataString(fieldData[i].Substring(maxData * ii, maxData)));
+                        }
+                        else
+                        {
+                            strFieldData.Append(Uri.EscapeDataString(fieldData[i].Substring(maxData * ii)));
+                        }
+                    }
+                    data.Append(field[i] + "=" + strFieldData);
+                }
+                result = PostDataRequest(url, data);
+            }
+            catch (Exception ex)
+            {
+                Log("PostPageRequest Error - " + ex.Message);
+            }
+            return result;
+        }
+
+        private static string PostDataRequest(string url, StringBuilder data)
+        {
+            string result = "";
+            try
+            {
+                HttpWebRequest actionReq = (HttpWebRequest)WebRequest.Create(url);
+                actionReq.Method = "POST";
+                actionReq.ContentType = "application/x-www-form-urlencoded";
+                var encoding = new UTF8Encoding();
+                byte[] bytes = encoding.GetBytes(data.ToString());
+                actionReq.ContentLength = bytes.Length;
+                using (Stream outputStream = actionReq.GetRequestStream())
+                {
+                    outputStream.Write(bytes, 0, bytes.Length);
+                }
+                using (HttpWebResponse response = actionReq.GetResponse() as HttpWebResponse)
+                {
+                    result = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                }
+            }
+            catch (Exception ex)
+            {
+                Log("PostDataRequest Error - " + ex.Message);
+                Log("PostDataRequest Data - " + ex.Data);
+                Log("PostDataRequest Source - " + ex.Source);
+                Log("PostDataRequest StackTrace - " + ex.StackTrace);
+                Log("PostDataRequest TargetSite - " + ex.TargetSite);
+                Log("PostDataRequest InnerException - " + ex.InnerException);
+                Log("PostDataRequest HelpLink - " + ex.HelpLink);
             }
             return result;
         }
