@@ -91,7 +91,8 @@ namespace QwikAccessEditor
         /// </summary>
         void BuildUI()
         {
-            Controls.Clear();
+            while (Controls.Count > 0)
+                Controls[0].Dispose();
             pnlProg = new Panel { Dock = DockStyle.Fill, Visible = false, BackColor = SystemColors.Info };
             Controls.Add(pnlProg);
             lblProg = Lbl(pnlProg, "", 150, 200, 600, 80);

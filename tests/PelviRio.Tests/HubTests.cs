@@ -9,6 +9,9 @@ using Xunit;
 using MjpegDecoder = hub::PelviRio.MjpegDecoder;
 using FrameReadyEventArgs = hub::PelviRio.FrameReadyEventArgs;
 
+// The programs keep their settings in one registry and listen on fixed ports: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace PelviRio.Tests
 {
     public class HubTests
