@@ -97,33 +97,11 @@ namespace PelviRio.Tests
         static readonly string[] Steps = { "CheckForLanguagesTable", "CheckForV250FieldAdditions", "CheckForV300FieldAdditions", "CheckForV400FieldAdditions", "CheckForV500FieldAdditions" };
         readonly object[] saved = new object[Keys.Length];
         readonly long savedDatabaseId = GlobalClass.databaseID;
-        readonly string data = Path.Combine(Path.GetTempPath(), "pelvirio-sql-" + Guid.NewGuid().ToString("N"));
-        readonly Process server;
-        readonly int port;
+        readonly SqlServerProcess sql = new SqlServerProcess(Password);
 
         public SqlStandIn()
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "PelviRio.sln"))) root = Path.GetDirectoryName(root.TrimEnd('/', '\\'));
-            string dll = Directory.GetFiles(Path.Combine(root, "stubs", "SqlServer", "bin"), "SqlServer.dll", SearchOption.AllDirectories)
-                .OrderByDescending(File.GetLastWriteTimeUtc).First();
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-
-            using (Process load = Start(dll, "--data \"" + data + "\" --database PelviRio --script \"" + Path.Combine(root, "001_ValbeVio", "PelviRio.sql") + "\""))
-            {
-                Assert.True(load.WaitForExit(60000));
-                Assert.Equal(0, load.ExitCode);
-            }
-            server = Start(dll, "--port " + port + " --password " + Password + " --data \"" + data + "\"");
-            for (int i = 0; ; i++)
-            {
-                try { using (new TcpClient("127.0.0.1", port)) break; }
-                catch (SocketException) { if (i > 150) throw; Thread.Sleep(100); }
-            }
-
+            int port = sql.Port;
             for (int i = 0; i < Keys.Length; i++) saved[i] = WinRegistry.GetRegistryKey(Keys[i]);
             WinRegistry.SetRegistryKey("sqlServer", "127.0.0.1");
             WinRegistry.SetRegistryKey("sqlPort", port.ToString());
@@ -133,23 +111,16 @@ namespace PelviRio.Tests
             GlobalClass.databaseID = port;
         }
 
-        static Process Start(string dll, string args) =>
-            Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" " + args) { UseShellExecute = false });
-
         public void Dispose()
         {
-            foreach (string step in Steps) WinRegistry.DeleteRegistryKey(step + "-127.0.0.1-" + port, null, null);
+            foreach (string step in Steps) WinRegistry.DeleteRegistryKey(step + "-127.0.0.1-" + sql.Port, null, null);
             for (int i = 0; i < Keys.Length; i++)
             {
                 if (saved[i] == null) WinRegistry.DeleteRegistryKey(Keys[i], null, null);
                 else WinRegistry.SetRegistryKey(Keys[i], saved[i]);
             }
             GlobalClass.databaseID = savedDatabaseId;
-            SqlConnection.ClearAllPools();
-            server.Kill();
-            server.WaitForExit(10000);
-            server.Dispose();
-            try { Directory.Delete(data, true); } catch (IOException) { }
+            sql.Dispose();
         }
     }
 }

@@ -33,30 +33,13 @@ namespace PelviRio.Tests
         [Fact]
         public void StationTakesItsOnlyEntryAndLogsUnderItWithTheNewLogsId()
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "PelviRio.sln"))) root = Path.GetDirectoryName(root.TrimEnd('/', '\\'));
-            string dll = Directory.GetFiles(Path.Combine(root, "stubs", "SqlServer", "bin"), "SqlServer.dll", SearchOption.AllDirectories)
-                .OrderByDescending(File.GetLastWriteTimeUtc).First();
-            string data = Path.Combine(Path.GetTempPath(), "pelvirio-station-" + Guid.NewGuid().ToString("N"));
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            using (Process load = Sql(dll, "--data \"" + data + "\" --database PelviRio --script \"" + Path.Combine(root, "001_ValbeVio", "PelviRio.sql") + "\""))
-                Assert.True(load.WaitForExit(60000) && load.ExitCode == 0);
-            Process server = Sql(dll, "--port " + port + " --password Stand-in2 --data \"" + data + "\"");
-
+            SqlServerProcess sql = new SqlServerProcess("Stand-in2");
             string[] keys = { "sqlServer", "sqlPort", "sqlUID", "sqlPWDq", "entryId" };
             object[] saved = keys.Select(k => WinRegistry.GetRegistryKey(k)).ToArray();
             try
             {
-                for (int i = 0; ; i++)
-                {
-                    try { using (new TcpClient("127.0.0.1", port)) break; }
-                    catch (SocketException) { if (i > 150) throw; Thread.Sleep(100); }
-                }
                 GlobalClass.sqlServer = "127.0.0.1";
-                GlobalClass.sqlPort = port.ToString();
+                GlobalClass.sqlPort = sql.Port.ToString();
                 GlobalClass.sqlUid = "sa";
                 GlobalClass.sqlPwd = "Stand-in2";
                 GlobalClass.dbConnected = true;
@@ -95,15 +78,8 @@ namespace PelviRio.Tests
                     if (saved[i] == null) WinRegistry.DeleteRegistryKey(keys[i], null, null);
                     else WinRegistry.SetRegistryKey(keys[i], saved[i]);
                 }
-                SqlConnection.ClearAllPools();
-                server.Kill();
-                server.WaitForExit(10000);
-                server.Dispose();
-                try { Directory.Delete(data, true); } catch (IOException) { }
+                sql.Dispose();
             }
         }
-
-        static Process Sql(string dll, string args) =>
-            Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" " + args) { UseShellExecute = false });
     }
 }
