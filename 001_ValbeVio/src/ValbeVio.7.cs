@@ -528,7 +528,7 @@ namespace ValbeVio {
         {
             for (int i = 1; i <= ValbeVio.dongleMemAdd1; i++)
             {
-                for (int j = 1; j <= ValbeVio.dongleMemAdd1; j++)
+                for (int j = 1; j <= 32; j++)
                 {
                     if (relayState[i - 1, j])
                     {

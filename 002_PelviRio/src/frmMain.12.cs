@@ -740,6 +740,10 @@ public partial class frmMain : System.Windows.Forms.Form
                 case "CLOS":            // clos - input call closed
                     STRInputCallClosed( Convert.ToInt64( data ) );
                     break;
+
+                case "ACKI":            // acki - inovonics input call acknowledged
+                    InovonicsInputCallAcknowledged( Convert.ToInt64( data ) );
+                    break;
         
                 case "TRAN":            // tran - str net online/offline
                     if( !settings.usingSTR )

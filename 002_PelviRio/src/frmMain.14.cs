@@ -422,7 +422,7 @@ namespace PelviRio
                         }
                     }
 
-                    SendStream("ACKC " + iInputCall.id);
+                    SendStream("ACKI " + iInputCall.id);
                     //Acknowledge duplicate calls
                     for (int i = 0; i < inovonicsInputCalls.Count; i++)
                     {
@@ -432,7 +432,7 @@ namespace PelviRio
                         {
                             inovonicsInputCalls[i].acknowledged = true;
                             GlobalClass.SQLExecute("Update InovonicsInputCalls Set acknowledged = 'True', entryid = " + GlobalClass.entryId + " Where id = " + inovonicsInputCalls[i].id);
-                            SendStream("ACKC " + inovonicsInputCalls[i].id);
+                            SendStream("ACKI " + inovonicsInputCalls[i].id);
                         }
                     }
                 }
@@ -610,10 +610,9 @@ namespace PelviRio
                     {
                         DBLog(iEmergCall.resId, "Inovonics Input Call Closed", iEmergCall.callType + " " + iEmergCall.deviceId, true);
                     }
-                    // The local close runs before the CLOS broadcast, so this workstation's list
-                    // has already been reloaded when the others hear of the close.
+                    // The hub takes no close for Inovonics calls (CLOS ids are STR calls); the
+                    // acknowledgement (ACKI) already took the call off the other workstations.
                     InovonicsInputCallClosed(iEmergCall);
-                    SendStream("CLOS " + iEmergCall.id);
                 }
                 STRInputCall sEmergCall = strInputCalls.Find(delegate (STRInputCall ic) { return ic.id == cInputCallID; });
                 if (sEmergCall != null)

@@ -344,6 +344,22 @@ namespace PelviRio
         }
 
         /// <summary>
+        /// Hub ACKI: another workstation acknowledged the call (its row now carries that entry), so
+        /// its sound and relays stop here and both lists are reloaded without it.
+        /// </summary>
+        private void InovonicsInputCallAcknowledged(long id)
+        {
+            InovonicsInputCall inputCall = inovonicsInputCalls.Find(ic => ic.id == id);
+            if (inputCall != null)
+            {
+                InovonicsAckInputCall(inputCall, false);
+                cInputCallID = 0;
+                LoadSTRInputCalls();
+                LoadInovonicsInputCalls();
+            }
+        }
+
+        /// <summary>
         /// Closes every acknowledged call of the same device and call type that is no longer active
         /// (or latched, when closing before reset is allowed), then reloads both call lists.
         /// </summary>

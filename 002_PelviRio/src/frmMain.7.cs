@@ -441,10 +441,10 @@ namespace PelviRio
                     {
                         string typeStr = rd["button" + i.ToString() + "Type"].ToString();
                         bool hideBut = Convert.ToBoolean(rd["hideBut" + i.ToString()]);
-                        // Each slot needs a type, must not be hidden, and needs dButton1 to be on.
+                        // Each slot needs a type, must not be hidden, and needs its own dButton1-3 on.
                         // A slot whose type is known but whose required fields are empty still
                         // gets its Tag set but stays hidden and is not counted.
-                        if (typeStr != "" && hideBut == false & (settings.dButton1 == true))
+                        if (typeStr != "" && hideBut == false & ((i == 1 ? settings.dButton1 : i == 2 ? settings.dButton2 : settings.dButton3) == true))
                         {
                             string locStr = rd["button" + i.ToString() + "Loc"].ToString();
                             string commStr = rd["button" + i.ToString() + "Comm"].ToString();

@@ -96,7 +96,7 @@ namespace PelviRio
                         cRelayBoard = Convert.ToInt32(parts[0]);
                         cRelay = Convert.ToInt32(parts[1]);
                         float cDelay = Convert.ToSingle(parts[2]);
-                        if (settings.serialCommPort2 > 0 && Convert.ToInt32(parts[3]) == 2)
+                        if (settings.serialCommPort2 > 0 && parts[3] == "2")
                         {
                             cReplayPort = 2;
                         }

@@ -25,9 +25,9 @@ namespace PelviRio
         {
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmMain));
-            this.spModem = new System.IO.Ports.SerialPort(this.components);
-            this.spRelay = new System.IO.Ports.SerialPort(this.components);
-            this.spRelay2 = new System.IO.Ports.SerialPort(this.components);
+            this.spModem = new SerialPort(this.components);
+            this.spRelay = new SerialPort(this.components);
+            this.spRelay2 = new SerialPort(this.components);
             this.pnlLoading = new PelviRio.BufferedPanel();
             this.pnlLoadingAnim = new PelviRio.BufferedPanel();
             this.picLoadingLogo = new System.Windows.Forms.PictureBox();

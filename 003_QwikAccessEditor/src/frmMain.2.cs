@@ -109,7 +109,7 @@ namespace QwikAccessEditor
             LoadDevices();
         }
 
-        void ProgramDoor()
+        internal void ProgramDoor()
         {
             object[] d = SelectedDevice();
             if (d == null)

@@ -1,7 +1,8 @@
 // Stand-in for the part of the serial-port driver that Mono lacks: Mono 6.8's System.IO.Ports.SerialPort
 // never raises DataReceived (nothing in its System.dll calls OnDataReceived). Declared in the hub's own
-// namespace, this class is the SerialPort that the hub's `new SerialPort()` finds: the framework's port
-// plus a reader thread that raises DataReceived while bytes wait to be read, as .NET Framework does.
+// namespace, this class is the SerialPort that the hub's `new SerialPort()` finds (the station, whose files also
+// import System.IO.Ports, takes it by a global alias in its csproj): the framework's port plus a reader thread
+// that raises DataReceived while bytes wait to be read, as .NET Framework does.
 using System;
 using System.IO.Ports;
 using System.Reflection;
@@ -14,6 +15,9 @@ namespace ValbeVio
         private int opens;
 
         public new event SerialDataReceivedEventHandler DataReceived;
+
+        public SerialPort() { }
+        public SerialPort(System.ComponentModel.IContainer container) : base(container) { }
 
         public new void Open()
         {

@@ -1,10 +1,14 @@
 extern alias editor;
+extern alias hub;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -12,6 +16,9 @@ using Xunit;
 using frmMain = editor::QwikAccessEditor.frmMain;
 using EditorGlobal = editor::QwikAccessEditor.GlobalClass;
 using EditorRegistry = editor::QwikAccessEditor.WinRegistry;
+using ValbeVio = hub::ValbeVio.ValbeVio;
+using HubGlobal = hub::ValbeVio.GlobalClass;
+using DBUpgrade = hub::ValbeVio.DBUpgrade;
 
 namespace PelviRio.Tests
 {
@@ -66,19 +73,24 @@ namespace PelviRio.Tests
         /// <summary>
         /// The editor pointed at a SQL Server stand-in of its own and logged in to a hub played here.
         /// </summary>
-        static void Run(Action<frmMain, Socket> job)
+        /// (With a port, the stand-in already running there, its tables made by the hub's DBUpgrade.)
+        internal static void Run(Action<frmMain, Socket> job, int port = 0, string password = "Ed1tor")
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "PelviRio.sln"))) root = Path.GetDirectoryName(root.TrimEnd('/', '\\'));
             string dll = Directory.GetFiles(Path.Combine(root, "stubs", "SqlServer", "bin"), "SqlServer.dll", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).First();
             string data = Path.Combine(Path.GetTempPath(), "editor-sql-" + Guid.NewGuid().ToString("N"));
             TcpListener sql = new TcpListener(IPAddress.Loopback, 0), hub = new TcpListener(IPAddress.Loopback, 0);
-            sql.Start();
-            int port = ((IPEndPoint)sql.LocalEndpoint).Port;
-            sql.Stop();
-            using (Process load = Start(dll, "--data \"" + data + "\" --database PelviRio --script \"" + Path.Combine(root, "001_ValbeVio", "PelviRio.sql") + "\""))
-                Assert.True(load.WaitForExit(60000));
-            Process server = Start(dll, "--port " + port + " --password Ed1tor --data \"" + data + "\"");
+            Process server = null;
+            if (port == 0)
+            {
+                sql.Start();
+                port = ((IPEndPoint)sql.LocalEndpoint).Port;
+                sql.Stop();
+                using (Process load = Start(dll, "--data \"" + data + "\" --database PelviRio --script \"" + Path.Combine(root, "001_ValbeVio", "PelviRio.sql") + "\""))
+                    Assert.True(load.WaitForExit(60000));
+                server = Start(dll, "--port " + port + " --password " + password + " --data \"" + data + "\"");
+            }
             string[] keys = { "sqlServer", "sqlPort", "sqlUID", "sqlPWDq" };
             object[] saved = keys.Select(k => EditorRegistry.GetRegistryKey(k, null, null)).ToArray();
             try
@@ -86,13 +98,13 @@ namespace PelviRio.Tests
                 EditorGlobal.sqlServer = "127.0.0.1";
                 EditorGlobal.sqlPort = port.ToString();
                 EditorGlobal.sqlUid = "sa";
-                EditorGlobal.sqlPwd = "Ed1tor";
-                for (int i = 0; frmMain.Exec("Alter Table Settings Add strCommPort tinyint NULL") == null; i++)
+                EditorGlobal.sqlPwd = password;
+                for (int i = 0; server != null && frmMain.Exec("Alter Table Settings Add strCommPort tinyint NULL") == null; i++)
                 {
                     Assert.True(i < 150, "no SQL stand-in");
                     Thread.Sleep(100);
                 }
-                frmMain.Exec("Create Table STRCardAccessTags (id bigint IDENTITY(1,1) NOT NULL, resId bigint NOT NULL, addr1 nvarchar(2) NOT NULL, addr2 nvarchar(2) NOT NULL, " +
+                if (server != null) frmMain.Exec("Create Table STRCardAccessTags (id bigint IDENTITY(1,1) NOT NULL, resId bigint NOT NULL, addr1 nvarchar(2) NOT NULL, addr2 nvarchar(2) NOT NULL, " +
                     "addr3 nvarchar(2) NOT NULL, addr4 nvarchar(2) NOT NULL, addr5 nvarchar(2) NOT NULL, descr nvarchar(50) NULL, disabled bit NULL)");
                 hub.Start();
                 EditorGlobal.hubPort = ((IPEndPoint)hub.LocalEndpoint).Port;
@@ -103,7 +115,7 @@ namespace PelviRio.Tests
                     using (Socket s = hub.AcceptSocket())
                     {
                         s.ReceiveTimeout = 20000;
-                        Assert.EndsWith("PASS Ed1tor:AEStr", Read(s, "PASS"));
+                        Assert.EndsWith("PASS " + password + ":AEStr", Read(s, "PASS"));
                         Send(s, "CONN PelviRio Hub v1.0.0\r\n:AEStr" + "PASS true:AEStr");
                         Pump(() => f.hubLoggedIn);
                         job(f, s);
@@ -119,16 +131,19 @@ namespace PelviRio.Tests
                     else EditorRegistry.SetRegistryKey(keys[i], saved[i], null, null);
                 }
                 System.Data.SqlClient.SqlConnection.ClearAllPools();
-                server.Kill();
-                server.WaitForExit(10000);
-                try { Directory.Delete(data, true); } catch (IOException) { }
+                if (server != null)
+                {
+                    server.Kill();
+                    server.WaitForExit(10000);
+                    try { Directory.Delete(data, true); } catch (IOException) { }
+                }
             }
         }
 
         static Process Start(string dll, string args) =>
             Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" " + args) { UseShellExecute = false });
 
-        static string Read(Socket s, string until)
+        internal static string Read(Socket s, string until)
         {
             StringBuilder sb = new StringBuilder();
             byte[] b = new byte[1024];
@@ -137,12 +152,12 @@ namespace PelviRio.Tests
             return sb.ToString();
         }
 
-        static void Send(Socket s, string msg)
+        internal static void Send(Socket s, string msg)
         {
             s.Send(Encoding.UTF8.GetBytes(msg));
         }
 
-        static void Pump(Func<bool> done)
+        internal static void Pump(Func<bool> done)
         {
             Stopwatch sw = Stopwatch.StartNew();
             while (!done() && sw.ElapsedMilliseconds < 20000)
@@ -151,6 +166,88 @@ namespace PelviRio.Tests
                 Thread.Sleep(10);
             }
             Assert.True(done());
+        }
+    }
+    /// <summary>
+    /// What the editor's screens save, read by the hub's own access checks (hub code in-process, one database).
+    /// </summary>
+    public class EditorHubTests : IClassFixture<SqlStandIn>
+    {
+        [Fact]
+        public void DeviceDoorTagAndCodeSavedOnTheScreensOpenTheDoorAtTheHub()
+        {
+            DBUpgrade.CheckForLanguagesTable();
+            DBUpgrade.CheckForV250FieldAdditions();
+            DBUpgrade.CheckForV300FieldAdditions();
+            DBUpgrade.CheckForV400FieldAdditions();
+            DBUpgrade.CheckForV500FieldAdditions();
+            EditorTests.Run((f, s) =>
+            {
+                f.txtLast.Text = "Lee";
+                f.AddPerson();
+                EditorTests.Read(s, "UPDA");
+                Answer("Front");
+                f.StartProg("device", 13);
+                EditorTests.Read(s, "PCRD");
+                EditorTests.Send(s, "PCRD:AEStrCARD 0,18,52:AEStr");
+                EditorTests.Pump(() => f.lvDevices.Items.Count == 1);
+                f.lvDevices.Items[0].Selected = true;
+                Answer("2", "7");
+                f.ProgramDoor();
+                EditorTests.Read(s, "PCRD");
+                EditorTests.Send(s, "PCRD:AEStrCARD 1,64,65:AEStr");
+                EditorTests.Pump(() => f.lvDevices.Items[0].SubItems[3].Text != "");
+                f.StartProg("tag", 84);
+                EditorTests.Read(s, "PCRD");
+                EditorTests.Send(s, "PCRD:AEStrCARD 1,18,52,171,120:AEStr");
+                EditorTests.Pump(() => f.lvTags.Items.Count == 1);
+                f.clbLoc.SetItemChecked(0, true);
+                f.SaveTag();
+                f.txtCode.Text = "12345";
+                f.SaveCode();
+
+                long resId = Convert.ToInt64(frmMain.Query("Select Max(id) From Names")[0][0]);
+                object[] door = { "S", 64L, 65L, 2, 7, resId, "Front" };
+                Assert.Equal(new object[] { true }.Concat(door).Concat(new[] { frmMain.TagNumber("12", "34", "AB", "78") }), Check("STRCardAccessAllowed", 18L, 52L, 1L, 18L, 52L, 171L, 120L));
+                Assert.Equal(new object[] { true }.Concat(door), Check("STRAccessCodeAllowed", 18L, 52L, 0x12L, 0x34L, 0x5FL, 0xFFL, 0xFFL));
+
+                // Days on, today's day off: the hub refuses the tag there.
+                f.clbLoc.SelectedIndex = 0;
+                f.schedTag.days.Checked = true;
+                f.schedTag.day[((int)DateTime.Today.DayOfWeek + 6) % 7].Checked = false;
+                f.SaveTag();
+                Assert.False((bool)Check("STRCardAccessAllowed", 18L, 52L, 1L, 18L, 52L, 171L, 120L)[0]);
+            }, int.Parse(HubGlobal.sqlPort), HubGlobal.sqlPwd);
+        }
+
+        /// <summary>
+        /// The hub's check (a private method using only the database), its result and then its out values.
+        /// </summary>
+        static object[] Check(string method, params object[] args)
+        {
+            object[] a = args.Concat(new object[method == "STRCardAccessAllowed" ? 8 : 7]).ToArray();
+            object ok = typeof(ValbeVio).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(FormatterServices.GetUninitializedObject(typeof(ValbeVio)), a);
+            return new[] { ok }.Concat(a.Skip(args.Length)).ToArray();
+        }
+
+        /// <summary>
+        /// Types each value into the next prompt the editor shows, and presses OK.
+        /// </summary>
+        static void Answer(params string[] values)
+        {
+            Queue<string> left = new Queue<string>(values);
+            Form last = null;
+            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 };
+            t.Tick += (a, e) =>
+            {
+                Form p = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Modal && x != last);
+                if (p == null) return;
+                last = p;
+                p.Controls.OfType<TextBox>().First().Text = left.Dequeue();
+                p.DialogResult = DialogResult.OK;
+                if (left.Count == 0) t.Dispose();
+            };
+            t.Start();
         }
     }
 }
