@@ -375,11 +375,11 @@ namespace ValbeVio
             string com1sHex = comAddr1.ToString("X");
             string com2sHex = comAddr2.ToString("X");
 
-            string n1sHex = code1.ToString("X");
-            string n2sHex = code2.ToString("X");
-            string n3sHex = code3.ToString("X");
-            string n4sHex = code4.ToString("X");
-            string n5sHex = code5.ToString("X");
+            string n1sHex = code1.ToString("X2");
+            string n2sHex = code2.ToString("X2");
+            string n3sHex = code3.ToString("X2");
+            string n4sHex = code4.ToString("X2");
+            string n5sHex = code5.ToString("X2");
 
             doorType = "";
             strDoorAddr1 = 0;
@@ -401,9 +401,8 @@ namespace ValbeVio
             try 
             {
                 // Each keypad byte holds two digits as hex nibbles, and an F nibble is filler that
-                // is skipped. For example, bytes 0x12, 0x34, 0x5F, 0xFF, 0xFF give code "12345".
-                // If a value formats to fewer than two hex digits, Substring throws and the catch
-                // keeps the digits gathered so far.
+                // is skipped. For example, bytes 0x12, 0x34, 0x5F, 0xFF, 0xFF give code "12345", and
+                // 0x12, 0x03, 0xFF ... give "1203".
                 if (n1sHex.Substring(0, 1).ToUpper() != "F")
                     code = code + n1sHex.Substring(0, 1);
                 if (n1sHex.Substring(1, 1).ToUpper() != "F")

@@ -61,7 +61,7 @@ namespace QwikAccessEditor
             Btn(pnlDevices, T(7), 20, 530, 100, (s, e) => ShowMain());
         }
 
-        void ShowDevices()
+        internal void ShowDevices()
         {
             LoadDevices();
             ShowPanel(pnlDevices);

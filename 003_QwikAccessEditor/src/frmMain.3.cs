@@ -192,7 +192,7 @@ namespace QwikAccessEditor
         }
 
         #region People
-        void ShowPeople()
+        internal void ShowPeople()
         {
             pnlNew.Visible = false;
             LoadPeople();

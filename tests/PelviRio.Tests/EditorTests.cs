@@ -183,9 +183,8 @@ namespace PelviRio.Tests
             DBUpgrade.CheckForV500FieldAdditions();
             EditorTests.Run((f, s) =>
             {
-                f.txtLast.Text = "Lee";
-                f.AddPerson();
-                EditorTests.Read(s, "UPDA");
+                f.Show();
+                f.ShowDevices();
                 Answer("Front");
                 f.StartProg("device", 13);
                 EditorTests.Read(s, "PCRD");
@@ -197,21 +196,26 @@ namespace PelviRio.Tests
                 EditorTests.Read(s, "PCRD");
                 EditorTests.Send(s, "PCRD:AEStrCARD 1,64,65:AEStr");
                 EditorTests.Pump(() => f.lvDevices.Items[0].SubItems[3].Text != "");
+                f.ShowPeople();
+                f.txtLast.Text = "Lee";
+                f.AddPerson();
+                EditorTests.Read(s, "UPDA");
                 f.StartProg("tag", 84);
                 EditorTests.Read(s, "PCRD");
                 EditorTests.Send(s, "PCRD:AEStrCARD 1,18,52,171,120:AEStr");
                 EditorTests.Pump(() => f.lvTags.Items.Count == 1);
                 f.clbLoc.SetItemChecked(0, true);
                 f.SaveTag();
-                f.txtCode.Text = "12345";
+                f.txtCode.Text = "12035";
                 f.SaveCode();
 
                 long resId = Convert.ToInt64(frmMain.Query("Select Max(id) From Names")[0][0]);
                 object[] door = { "S", 64L, 65L, 2, 7, resId, "Front" };
                 Assert.Equal(new object[] { true }.Concat(door).Concat(new[] { frmMain.TagNumber("12", "34", "AB", "78") }), Check("STRCardAccessAllowed", 18L, 52L, 1L, 18L, 52L, 171L, 120L));
-                Assert.Equal(new object[] { true }.Concat(door), Check("STRAccessCodeAllowed", 18L, 52L, 0x12L, 0x34L, 0x5FL, 0xFFL, 0xFFL));
+                Assert.Equal(new object[] { true }.Concat(door), Check("STRAccessCodeAllowed", 18L, 52L, 0x12L, 0x03L, 0x5FL, 0xFFL, 0xFFL));
 
                 // Days on, today's day off: the hub refuses the tag there.
+                f.lvTags.Items[0].Selected = true;
                 f.clbLoc.SelectedIndex = 0;
                 f.schedTag.days.Checked = true;
                 f.schedTag.day[((int)DateTime.Today.DayOfWeek + 6) % 7].Checked = false;
@@ -226,7 +230,9 @@ namespace PelviRio.Tests
         static object[] Check(string method, params object[] args)
         {
             object[] a = args.Concat(new object[method == "STRCardAccessAllowed" ? 8 : 7]).ToArray();
-            object ok = typeof(ValbeVio).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(FormatterServices.GetUninitializedObject(typeof(ValbeVio)), a);
+            object hub = FormatterServices.GetUninitializedObject(typeof(ValbeVio));
+            GC.SuppressFinalize(hub);
+            object ok = typeof(ValbeVio).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(hub, a);
             return new[] { ok }.Concat(a.Skip(args.Length)).ToArray();
         }
 
