@@ -9,8 +9,9 @@ namespace PelviRio
     /// <summary>
     /// One video feed to the mobile app through a UDP hole. link is the app's public end point
     /// ("host:port") that the AM server passed on. Sending to it opens the hole in this side's
-    /// NAT; each second a JPEG of the camera (cameraID 0: the entry camera) goes through it. Every
-    /// datagram from the app marks activity; frmMain closes feeds idle for a minute.
+    /// NAT (one byte: Mono sends no empty datagram); each second a JPEG of the camera (cameraID 0:
+    /// the entry camera) goes through it. Every datagram from the app marks activity; frmMain
+    /// closes feeds idle for a minute.
     /// </summary>
     class HolePunchC
     {
@@ -31,7 +32,7 @@ namespace PelviRio
             int sep = link.LastIndexOf(':');
             client = new UdpClient();
             client.Connect(link.Substring(0, sep), Convert.ToInt32(link.Substring(sep + 1)));
-            client.Send(new byte[0], 0);
+            client.Send(new byte[1], 1);
             client.BeginReceive(Received, null);
 
             hole = new Timer(1000);
@@ -65,7 +66,7 @@ namespace PelviRio
                 }
                 else
                 {
-                    client.Send(new byte[0], 0);   // keeps the hole open
+                    client.Send(new byte[1], 1);   // keeps the hole open
                 }
             }
             catch (Exception ex)

@@ -61,7 +61,7 @@ namespace PelviRio
                 }
                 if (!doIt)
                 {
-                    Bitmap bmp = new Bitmap(f);
+                    Bitmap bmp = new Bitmap(new MemoryStream(File.ReadAllBytes(f)));
                     int width = bmp.Width;
                     int height = bmp.Height;
                     //Increase photo if smaller than max size

@@ -943,6 +943,7 @@ namespace PelviRio
 				// cInputCallID records the call on screen so later updates and acknowledgements
 				// can target it.
 				cInputCallID = inputCall.id;
+				cInputCallInovonics = false;
 				
 				pnlSTRInput.Visible = true;
 				pnlSTRInput.BringToFront();

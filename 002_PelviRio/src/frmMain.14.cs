@@ -256,7 +256,7 @@ namespace PelviRio
             {
                 #region str input calls
 
-                STRInputCall inputCall = strInputCalls.Find(delegate (STRInputCall ic) { return ic.id == cInputCallID; });
+                STRInputCall inputCall = strInputCalls.Find(delegate (STRInputCall ic) { return ic.id == cInputCallID && !cInputCallInovonics; });
                 if (inputCall != null)
                 {
                     inputCall.acknowledged = true;
@@ -354,7 +354,7 @@ namespace PelviRio
 
                 #region inovonics input calls
 
-                InovonicsInputCall iInputCall = inovonicsInputCalls.Find(delegate (InovonicsInputCall ic) { return ic.id == cInputCallID; });
+                InovonicsInputCall iInputCall = inovonicsInputCalls.Find(delegate (InovonicsInputCall ic) { return ic.id == cInputCallID && cInputCallInovonics; });
                 if (iInputCall != null)
                 {
                     iInputCall.acknowledged = true;
@@ -514,7 +514,7 @@ namespace PelviRio
             try
             {
                 //Inovonics
-                InovonicsInputCall inoInputCall = inovonicsInputCalls.Find(delegate (InovonicsInputCall ic) { return ic.id == cInputCallID; });
+                InovonicsInputCall inoInputCall = inovonicsInputCalls.Find(delegate (InovonicsInputCall ic) { return ic.id == cInputCallID && cInputCallInovonics; });
                 if (inoInputCall != null)
                 {
                     if (settings.dName)
@@ -551,7 +551,7 @@ namespace PelviRio
                 }
 
                 //STR
-                STRInputCall strInputCall = strInputCalls.Find(delegate (STRInputCall ic) { return ic.id == cInputCallID; });
+                STRInputCall strInputCall = strInputCalls.Find(delegate (STRInputCall ic) { return ic.id == cInputCallID && !cInputCallInovonics; });
                 if (strInputCall != null)
                 {
                     if (settings.dName)
@@ -603,7 +603,8 @@ namespace PelviRio
 
             try
             {
-                InovonicsInputCall iEmergCall = inovonicsInputCalls.Find(delegate (InovonicsInputCall ic) { return ic.id == cInputCallID; });
+                InovonicsInputCall iEmergCall = inovonicsInputCalls.Find(delegate (InovonicsInputCall ic) { return ic.id == cInputCallID && cInputCallInovonics; });
+                STRInputCall sEmergCall = strInputCalls.Find(delegate (STRInputCall ic) { return ic.id == cInputCallID && !cInputCallInovonics; }); // found first: closing the Inovonics call shows the next call
                 if (iEmergCall != null)
                 {
                     if (iEmergCall.logEvent == "Y") //Make Log Entry
@@ -614,7 +615,6 @@ namespace PelviRio
                     // acknowledgement (ACKI) already took the call off the other workstations.
                     InovonicsInputCallClosed(iEmergCall);
                 }
-                STRInputCall sEmergCall = strInputCalls.Find(delegate (STRInputCall ic) { return ic.id == cInputCallID; });
                 if (sEmergCall != null)
                 {
                     if (sEmergCall.logEvent == "Y") //Make Log Entry

@@ -785,7 +785,7 @@ namespace PelviRio
                         pic.Dock = DockStyle.Fill;
                         pic.TabStop = false;
                         pic.SizeMode = PictureBoxSizeMode.Zoom;
-                        pic.Image = new Bitmap(photoPath);
+                        pic.Image = new Bitmap(new MemoryStream(File.ReadAllBytes(photoPath)));
                         // The Tag holds the photo index as text. contactPhoto_Click parses it
                         // back.
                         pic.Tag = i.ToString();

@@ -175,7 +175,7 @@ namespace PelviRio
                 // no frame has arrived yet; the exception is caught and shown below.
                 if ((this.settings.ipCamURL != "") && (this.settings.ipCamURL_Mjpeg))
                 {
-                    this.picQwikCam.Image.Save(tempFilename);
+                    using (System.IO.FileStream fs = System.IO.File.Create(tempFilename)) this.picQwikCam.Image.Save(fs, ImageFormat.Jpeg);
                 }
                 else
                 {
@@ -202,7 +202,7 @@ namespace PelviRio
                 }
 
                 // store to memory
-                this.bTempPhoto = new Bitmap(tempFilename);
+                this.bTempPhoto = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(tempFilename)));
 
                 // store filename to picPhotoVerify tag for possible delete later
                 this.picPhotoVerify.Tag = tempFilename;
@@ -560,7 +560,7 @@ namespace PelviRio
                     // "Lobby" at 123 ms gives "Lobby_031524_123.jpg". Two saves in the same
                     // millisecond of the same day use the same name.
                     string fileName = GlobalClass.appDataPath + @"photos\" + this.settings.entryName + "_" + DateTime.Now.ToString("MMddyy") + "_" + DateTime.Now.Millisecond.ToString() + ".jpg";
-                    e.Bitmap.Save(fileName);
+                    using (System.IO.FileStream fs = System.IO.File.Create(fileName)) e.Bitmap.Save(fs, ImageFormat.Jpeg);
                     this.DBLog(this.logIPCamImageResId, "IP Cam Image", "", true, fileName);
                 }
                 catch { }
@@ -590,7 +590,7 @@ namespace PelviRio
             try
             {
                 string fileName = GlobalClass.appDataPath + @"photos\" + this.settings.entryName + "_" + DateTime.Now.ToString("MMddyy") + "_" + DateTime.Now.Millisecond.ToString() + ".jpg";
-                e.Bitmap.Save(fileName);
+                using (System.IO.FileStream fs = System.IO.File.Create(fileName)) e.Bitmap.Save(fs, ImageFormat.Jpeg);
                 // Attaches the saved file name to the log row whose id is carried on the decoder.
                 GlobalClass.DBLogUpdate(this.m_mjpeg_log.id, fileName);
                 m_mjpeg_log.logNextImage = false;

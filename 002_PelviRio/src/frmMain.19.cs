@@ -287,6 +287,7 @@ namespace PelviRio
                 lblSTRCallResetMsg.Visible = inputCall.acknowledged && inputCall.active && inputCall.contactType == "L" && !inovonicsAllowCloseBeforeReset;
 
                 cInputCallID = inputCall.id;
+                cInputCallInovonics = true;
                 pnlSTRInput.Visible = true;
                 pnlSTRInput.BringToFront();
                 CheckWindowSize();
@@ -481,7 +482,7 @@ namespace PelviRio
                     file = settings.ipCamURL_Mjpeg ? "" : DownloadIPCamStillImage(settings.entryName);
                 if (file != "")
                 {
-                    using (Bitmap image = new Bitmap(file))
+                    using (Bitmap image = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(file))))
                     {
                         Result result = qrReader.Decode(image);
                         if (result != null)
@@ -528,6 +529,8 @@ namespace PelviRio
             }
             if (resId > 0)
             {
+                // The call box names the resident, as a directory touch does.
+                lblCallName.Text = settings.dName ? GetResidentInfo(resId) : "";
                 ContactSelected(resId, "R", false, false);
                 PackagesButtonClicked();
             }
@@ -538,47 +541,33 @@ namespace PelviRio
         }
 
         /// <summary>
-        /// The resident signs on the screen. The signature is saved as a picture in the photos
-        /// folder and goes with the pickup into the log (photo2): the selected package, or all
-        /// waiting ones. Cancel, or OK with nothing signed, picks nothing up.
+        /// The resident signs on the signature pad. The signature is saved as a picture in the photos
+        /// folder and goes with the pickup into the log (photo2, or photo with no camera): the
+        /// selected package, or all waiting ones. Cancel, or OK with nothing signed, picks nothing up.
         /// </summary>
         private void PackageSignature(long packageId, bool selected)
         {
-            using (Bitmap signature = new Bitmap(560, 200))
             using (Form f = new Form { Text = "Please sign", ClientSize = new Size(580, 265), StartPosition = FormStartPosition.CenterScreen, FormBorderStyle = FormBorderStyle.FixedDialog, TopMost = true })
             {
-                bool signed = false;
-                Point last = Point.Empty;
-                using (Graphics g = Graphics.FromImage(signature)) g.Clear(Color.White);
-                PictureBox pad = new PictureBox { Image = signature, Location = new Point(10, 10), Size = signature.Size, BorderStyle = BorderStyle.FixedSingle };
-                pad.MouseDown += (s, e) => last = e.Location;
-                pad.MouseMove += (s, e) =>
-                {
-                    if (e.Button != MouseButtons.Left) return;
-                    using (Graphics g = Graphics.FromImage(signature))
-                    using (Pen pen = new Pen(Color.Black, 3))
-                        g.DrawLine(pen, last, e.Location);
-                    last = e.Location;
-                    signed = true;
-                    pad.Invalidate();
-                };
+                // The signature pad (SigPlusNET) takes the pen while its tablet state is 1.
+                global::SigPlusNET.SigPlusNET pad = new global::SigPlusNET.SigPlusNET { Location = new Point(10, 10), Size = new Size(560, 200) };
+                pad.SetTabletState(1);
                 Button cmdClear = new Button { Text = "Clear", Location = new Point(250, 220), Size = new Size(100, 35) };
-                cmdClear.Click += delegate
-                {
-                    using (Graphics g = Graphics.FromImage(signature)) g.Clear(Color.White);
-                    signed = false;
-                    pad.Invalidate();
-                };
+                cmdClear.Click += delegate { pad.ClearTablet(); };
                 Button cmdOK = new Button { Text = "OK", Location = new Point(360, 220), Size = new Size(100, 35), DialogResult = DialogResult.OK };
                 Button cmdCancel = new Button { Text = "Cancel", Location = new Point(470, 220), Size = new Size(100, 35), DialogResult = DialogResult.Cancel };
                 f.Controls.AddRange(new Control[] { pad, cmdClear, cmdOK, cmdCancel });
                 f.CancelButton = cmdCancel;
 
-                if (f.ShowDialog(this) != DialogResult.OK || !signed)
+                bool signed = f.ShowDialog(this) == DialogResult.OK && pad.NumberOfTabletPoints() > 0;
+                pad.SetTabletState(0);
+                if (!signed)
                     return;
 
                 string file = GlobalClass.appDataPath + "photos\\signature_" + DateTime.Now.ToString("MMddyy_HHmmssfff") + ".jpg";
-                signature.Save(file, ImageFormat.Jpeg);
+                using (Image signature = pad.GetSigImage())
+                using (System.IO.FileStream fs = System.IO.File.Create(file))
+                    signature.Save(fs, ImageFormat.Jpeg);
                 if (selected)
                     SelPickUp(packageId, file, true);
                 else

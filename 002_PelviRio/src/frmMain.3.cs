@@ -189,7 +189,7 @@ namespace PelviRio
 			// empty result.
 			if (retVal != "")
 			{
-				retVal = AppLocation() + @"weather\" + retVal + ".png";
+				retVal = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Application.ExecutablePath), "weather", retVal + ".png");
 			}
 
 			return retVal;

@@ -502,7 +502,6 @@ namespace PelviRio
             this.picDirectory.MouseUp += new System.Windows.Forms.MouseEventHandler(this.picDirectory_MouseUp);
             this.picDirectory.MouseWheel += new System.Windows.Forms.MouseEventHandler(this.picDirectory_MouseWheel);
             this.picDirectory.MouseEnter += new System.EventHandler(this.picDirectory_MouseEnter);
-            this.picDirectory.PreviewKeyDown += new System.Windows.Forms.PreviewKeyDownEventHandler(this.picDirectory_PreviewKeyDown);
             // 
             // tmrImageTrans
             // 
@@ -2291,6 +2290,7 @@ namespace PelviRio
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Text = "PelviRio";
             this.Load += new System.EventHandler(this.frmMain_Load);
+            this.PreviewKeyDown += new System.Windows.Forms.PreviewKeyDownEventHandler(this.picDirectory_PreviewKeyDown);
             this.ResizeEnd += new System.EventHandler(this.frmMain_ResizeEnd);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.frmMain_FormClosing);
             this.Deactivate += new System.EventHandler(this.frmMain_Deactivate);

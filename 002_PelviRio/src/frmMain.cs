@@ -285,6 +285,7 @@ namespace PelviRio
         private Bitmap tInputCallPhoto;
         private string lInputCallPhoto = "";
         private long cInputCallID = 0;
+        private bool cInputCallInovonics = false;   // the call shown is an Inovonics one (the two tables share ids)
         private string strActiveRelay = "";
         private string strActiveRelay2 = "";
         private string inovonicsActiveRelay = "";

@@ -13,6 +13,8 @@
 //   app <instId> <resId>    sign this console/connection in as that resident's app (it then gets the pushes)
 //   door <instId> <resId>   release the door for that resident's call      mobi <instId> <resId>  answered by the app
 //   list                    logged-in installations and apps
+//   video <instId> [camId]  ask that installation's stations for video (CLNK to a UDP end point of the "app" here,
+//                           which answers each datagram for a minute and prints the hole punch and the frames)
 // Run: dotnet Cloud.dll [--state /tmp/pelvirio-cloud] [--https-port 443] [--http-port 0]  (setup.sh makes the certificate)
 using System.Net;
 using System.Net.Sockets;
@@ -154,6 +156,30 @@ namespace CloudStandIn
                         foreach (var k in to) Send(k, "+OK " + a[0].ToUpper() + " " + res);
                         w.WriteLine(a[0].ToUpper() + " " + res + " sent to " + to.Count + " connection(s) of instId " + inst);
                         break;
+                    case "video" when a.Length >= 2 && long.TryParse(a[1], out inst):
+                        var u = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+                        string link = u.Client.LocalEndPoint + (a.Length > 2 ? "\0" + a[2] : "");
+                        lock (Gate) to = Links.Where(k => k.InstId == inst).ToList();
+                        foreach (var k in to) Send(k, "+OK CLNK " + link);
+                        w.WriteLine("CLNK " + link.Replace('\0', '|') + " sent to " + to.Count + " connection(s) of instId " + inst);
+                        _ = Task.Run(async () =>
+                        {
+                            var end = DateTime.Now.AddMinutes(1);
+                            try
+                            {
+                                for (int n = 0; DateTime.Now < end;)
+                                {
+                                    var r = u.ReceiveAsync();
+                                    if (await Task.WhenAny(r, Task.Delay(end - DateTime.Now)) != r) break;
+                                    if (n++ == 0 || r.Result.Buffer.Length > 1) w.WriteLine("video from " + r.Result.RemoteEndPoint + ": " + (r.Result.Buffer.Length > 1 ? "frame of " + r.Result.Buffer.Length + " bytes" : "hole punched"));
+                                    await u.SendAsync(new byte[1], 1, r.Result.RemoteEndPoint);
+                                }
+                                w.WriteLine("video " + link.Replace('\0', '|') + " closed");
+                            }
+                            catch (Exception e) { Console.WriteLine("video: " + e.Message); }
+                            finally { u.Dispose(); }
+                        });
+                        break;
                     case "list":
                         lock (Gate)
                         {
@@ -161,7 +187,7 @@ namespace CloudStandIn
                             foreach (var p in Apps) w.WriteLine("app: resident " + p.res + " of instId " + p.inst);
                         }
                         break;
-                    default: w.WriteLine("commands: app|door|mobi <instId> <resId>, list"); break;
+                    default: w.WriteLine("commands: app|door|mobi <instId> <resId>, video <instId> [camId], list"); break;
                 }
             }
             lock (Gate) Apps.RemoveAll(p => p.w == w);
