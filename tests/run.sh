@@ -1,0 +1,15 @@
+#!/usr/bin/env bash
+# Builds once, then runs each group of tests in a test host of its own: a station test class leaves the
+# station's static timers and settings behind in its process, and the station exits while another process
+# of its name runs, so the groups run one after another.
+set -u
+cd "$(dirname "$0")/.."
+stubs/serial/build.sh || exit 1
+export LD_PRELOAD="$PWD/stubs/serial/ptyshim.so" MONO_IOMAP=all
+dotnet build PelviRio.sln || exit 1
+rc=0
+for group in '!~PelviRio.Tests.Station' StationBuildTests StationStartTests StationHubJobTests StationDoorTests StationPackageTests StationCloudTests; do
+  case "$group" in '!~'*) filter="FullyQualifiedName$group" ;; *) filter="FullyQualifiedName~PelviRio.Tests.$group" ;; esac
+  xvfb-run -a dotnet test PelviRio.sln --no-build --filter "$filter" || rc=1
+done
+exit $rc
