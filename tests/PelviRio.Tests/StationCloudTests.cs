@@ -253,7 +253,7 @@ namespace PelviRio.Tests
                 Assert.StartsWith("/maps/api/geocode/json?address=10001&", Answer(d.St, web, "{'results':[{'address_components':[{'short_name':'New York','types':['locality']}]," +
                     "'geometry':{'location':{'lat':40.75,'lng':-73.99}}}]}", false));
                 Assert.EndsWith("/40.75,-73.99", Answer(d.St, web, "{'currently':{'temperature':46.6,'icon':'rain'}}", false));
-                d.St.Pump(() => d.Get<string>("weatherTmp") == "47");
+                d.St.Pump(() => d.Get<string>("weatherTmp") == "47" && !string.IsNullOrEmpty(d.Get<string>("weatherIcon")));
                 Assert.Equal("New York", d.Get<string>("currentCity"));
                 Assert.EndsWith(Path.Combine("weather", "12.png"), d.Get<string>("weatherIcon"));   // rain
             }
