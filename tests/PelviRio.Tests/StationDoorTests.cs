@@ -49,9 +49,7 @@ namespace PelviRio.Tests
                 p.OutputDataReceived += (o, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
                 p.BeginOutputReadLine();
             }
-            // the schema as the station's start leaves it (its once-only flags go: StationForm puts the registry back)
-            using (Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(GlobalClass.registryLoc))
-                foreach (string flag in rk.GetValueNames().Where(n => n.StartsWith("CheckFor"))) rk.DeleteValue(flag);
+            // the schema as the station's start leaves it (StationForm has cleared the once-only flags)
             GlobalClass.dbConnected = true;
             DBUpgrade.CheckForLanguagesTable();
             DBUpgrade.CheckForV250FieldAdditions();

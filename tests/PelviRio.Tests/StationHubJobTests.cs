@@ -105,8 +105,6 @@ namespace PelviRio.Tests
             using (StationForm st = new StationForm())
             using (Hub hub = new Hub(st))
             {
-                using (Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(GlobalClass.registryLoc))
-                    foreach (string flag in rk.GetValueNames().Where(n => n.StartsWith("CheckFor"))) rk.DeleteValue(flag);   // StationForm puts them back
                 GlobalClass.dbConnected = true;
                 DBUpgrade.CheckForLanguagesTable();
                 DBUpgrade.CheckForV250FieldAdditions();

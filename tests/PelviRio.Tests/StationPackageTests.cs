@@ -126,8 +126,6 @@ namespace PelviRio.Tests
         static StationForm Station(string cameraUrl, string sql = "")
         {
             StationForm st = new StationForm();
-            using (Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(GlobalClass.registryLoc))
-                foreach (string flag in rk.GetValueNames().Where(n => n.StartsWith("CheckFor"))) rk.DeleteValue(flag);   // done for another database
             GlobalClass.dbConnected = true;
             DBUpgrade.CheckForLanguagesTable();
             DBUpgrade.CheckForV250FieldAdditions();
