@@ -1,13 +1,15 @@
 // Stand-in for the VaxVoIP SIP user agent ActiveX control (a SIP phone; no COM here).
 // A plain WinForms Control with the members the station calls. Its licence check refuses every
 // key, so InitializeEx fails with error 12 ("License Key is not valid") and every call after it
-// fails with error 10 ("not online"); no sound devices are attached.
+// fails with error 10 ("not online"), unless a test's own call to AcceptLicenceForTests lets it
+// through. Online, it keeps each line's call (the number dialled or the call accepted) until the
+// line is disconnected; it places no SIP traffic and has no sound devices.
 using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Windows.Forms;
 
-#pragma warning disable CS0067 // the events a working phone raises; this one never connects
+#pragma warning disable CS0067 // the events the far end causes; nothing here raises them
 
 namespace AxVAXSIPUSERAGENTOCXLib
 {
@@ -41,10 +43,12 @@ namespace AxVAXSIPUSERAGENTOCXLib
     {
         private const int ErrNotOnline = 10;
         private const int ErrLicence = 12;
+        private static bool licensed;
         private int lastError;
         private bool initialized;
+        private string[] lines = new string[0];
 
-        // Raised by a working phone; this one never gets as far as a call.
+        // Raised by a phone for what the far end does; nothing answers this one, so only a test raises them.
         public event _DVaxSIPUserAgentOCXEvents_OnSuccessToConnectEventHandler OnSuccessToConnect;
         public event _DVaxSIPUserAgentOCXEvents_OnDisconnectCallEventHandler OnDisconnectCall;
         public event _DVaxSIPUserAgentOCXEvents_OnProvisionalResponseEventHandler OnProvisionalResponse;
@@ -57,6 +61,9 @@ namespace AxVAXSIPUSERAGENTOCXLib
         public event _DVaxSIPUserAgentOCXEvents_OnIncomingCallEventHandler OnIncomingCall;
         public event _DVaxSIPUserAgentOCXEvents_OnSessionLostEventEventHandler OnSessionLostEvent;
         public event _DVaxSIPUserAgentOCXEvents_OnIncomingCallRingingStopEventHandler OnIncomingCallRingingStop;
+
+        /// <summary>For tests only.</summary>
+        public static void AcceptLicenceForTests(bool state = true) { licensed = state; }
 
         public void SetLicenceKey(string key) { }
 
@@ -78,9 +85,10 @@ namespace AxVAXSIPUSERAGENTOCXLib
             string authPwd, string displayName, string domainRealm, string sipProxy, string outboundProxy,
             bool useSoundDevice, int totalLines)
         {
-            initialized = false;
-            lastError = ErrLicence;
-            return false;
+            initialized = licensed;
+            lastError = licensed ? 0 : ErrLicence;
+            lines = new string[licensed ? totalLines : 0];
+            return licensed;
         }
 
         public void UnInitialize() { initialized = false; }
@@ -93,11 +101,23 @@ namespace AxVAXSIPUSERAGENTOCXLib
 
         public bool OpenLine(int lineNo, bool bindToRTPRxIP, string rtpRxIP, int rtpRxPort) { return Online(); }
         public bool RegisterToProxy(int expire) { return Online(); }
-        public bool DialCall(int lineNo, string callTo, int inputDeviceId, int outputDeviceId) { return Online(); }
-        public bool Disconnect(int lineNo) { return Online(); }
-        public bool AcceptCall(int lineNo, string callId, int inputDeviceId, int outputDeviceId) { return Online(); }
+        public bool DialCall(int lineNo, string callTo, int inputDeviceId, int outputDeviceId) { return Take(lineNo, callTo); }
+        public bool Disconnect(int lineNo)
+        {
+            if (!Online() || !IsLineBusy(lineNo)) return false;
+            lines[lineNo] = null;
+            return true;
+        }
+        public bool AcceptCall(int lineNo, string callId, int inputDeviceId, int outputDeviceId) { return Take(lineNo, callId); }
         public bool RejectCall(string callId) { return Online(); }
-        public bool IsLineBusy(int lineNo) { return false; }
+        public bool IsLineBusy(int lineNo) { return lineNo < lines.Length && lines[lineNo] != null; }
+
+        private bool Take(int lineNo, string call)
+        {
+            if (!Online() || IsLineBusy(lineNo)) return false;
+            lines[lineNo] = call;
+            return true;
+        }
         public bool EnableAGC(int level) { return Online(); }
         public void DisableAGC() { }
         public bool EnableMicBoost() { return Online(); }

@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 using GlobalClass = station::QwikAccessEditor.GlobalClass;
+using station::AxVAXSIPUSERAGENTOCXLib;
 
 namespace PelviRio.Tests
 {
@@ -223,11 +224,66 @@ namespace PelviRio.Tests
                 d.St.Pump(() => Convert.ToInt32(d.Scalar("Select Count(*) From Logs Where action = 'VoIP Call' And residentId = 2")) == 1);
                 d.Click("cmdStatusCancel");
 
-                d.St.Call("LoadVoIPZones");
-                Control zones = d.Get<Control>("pnlVoIPZones");
-                Assert.Equal(new[] { "Call Floor 1", "Call ALL Devices" }, zones.Controls.Cast<Control>().Select(c => c.Text));
-                ((Button)zones.Controls[0]).PerformClick();
+                Assert.Equal(new[] { "Call Floor 1", "Call ALL Devices" }, PageZone(d));
                 Assert.Equal("Calling Error!", status.Text);
+            }
+        }
+
+        /// <summary>Opens the zones from the header's VoIP icon (left of the switches) and pages the first; gives the zone buttons' texts.</summary>
+        static string[] PageZone(Door d)
+        {
+            Control h = d.Get<Control>("picDirHeader"), zones = d.Get<Control>("pnlVoIPZones");
+            d.Touch(h, "MouseUp", h.Width - 70, 45);
+            Assert.True(zones.Visible);
+            string[] texts = zones.Controls.Cast<Control>().Select(c => c.Text).ToArray();
+            d.Click(zones.Controls[0]);
+            return texts;
+        }
+
+        [Fact]
+        public void BehindTheLicenceAVoIPCallRingsConnectsAndHangsUpAZonePageDialsEachPhoneAndAnIncomingCallIsTaken()
+        {
+            AxVaxSIPUserAgentOCX.AcceptLicenceForTests();
+            try
+            {
+                using (Door d = Station("Update Entries Set usingVoIP = 1, sipUser = 'lobby', sipPwd = 'pw', authUser = 'lobby', voipEchoCancel = 0, voipAGC = 0, voipMicBoost = 0, voipVolumeIn = 3, voipVolumeOut = 3;" +
+                    "Update Names Set button1Type = 'V', phone1 = '201' Where id = 2; Update Names Set button1Type = 'V', phone1 = '202' Where id = 1;" +
+                    "Insert Into VoIPZones (zone) Values ('Floor 1'); Insert Into VoIPInZone (zoneId, resId) Values (1, 2); Insert Into VoIPInZone (zoneId, resId) Values (1, 1)"))
+                {
+                    d.St.Start();
+                    AxVaxSIPUserAgentOCX phone = d.Get<AxVaxSIPUserAgentOCX>("vaxVoip");
+                    Func<string[]> lines = () => ((string[])typeof(AxVaxSIPUserAgentOCX).GetField("lines", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(phone)).Where(l => l != null).ToArray();
+                    Action<string, object> far = (ev, e) => ((Delegate)typeof(AxVaxSIPUserAgentOCX).GetField(ev, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(phone)).DynamicInvoke(phone, e);
+                    Label status = d.Get<Label>("lblStatus");
+                    d.Type("\r");
+                    d.Tap(1);                    // Dunn, Carl
+                    d.Click("cmdCall1");
+                    Assert.Equal("Calling suite...", status.Text);
+                    Assert.Equal(new[] { "201" }, lines());
+                    far("OnProvisionalResponse", new _DVaxSIPUserAgentOCXEvents_OnProvisionalResponseEvent { statusCode = 180 });
+                    Assert.Equal("End Call", d.Get<Button>("cmdStatusCancel").Text);
+                    far("OnSuccessToConnect", new _DVaxSIPUserAgentOCXEvents_OnSuccessToConnectEvent());
+                    Assert.Equal("Call Active", status.Text);
+                    d.Click("cmdStatusCancel");
+                    Assert.Empty(lines());
+
+                    PageZone(d);
+                    Assert.Equal(new[] { "201", "202" }, lines().OrderBy(l => l));
+                    d.Click("cmdStatusCancel");
+                    Assert.Empty(lines());
+
+                    far("OnIncomingCall", new _DVaxSIPUserAgentOCXEvents_OnIncomingCallEvent { callId = "c1", userName = "201" });
+                    d.St.Pump(() => d.Get<Control>("pnlCallerID").Visible);
+                    Assert.Equal("Receiving a Call from Dunn, Carl", d.Get<Label>("lblReceive").Text);
+                    d.Touch("picCallerID", "MouseDown", 20, 20);     // the row's call-back icon takes the call
+                    d.Touch("picCallerID", "MouseUp", 20, 20);
+                    Assert.Equal(new[] { "c1" }, lines());
+                    Assert.Equal("V", d.Scalar("Select voipCallId From QwikID Where callNumber = '201'"));
+                }
+            }
+            finally
+            {
+                AxVaxSIPUserAgentOCX.AcceptLicenceForTests(false);
             }
         }
 
