@@ -499,9 +499,10 @@ namespace ValbeVio
             msg = msg.Trim();
             if (msg == "")
                 return;
-            logQueue.Add("[" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "] " + msg);
+            lock (logQueue) logQueue.Add("[" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "] " + msg);
 
-            ThreadPool.QueueUserWorkItem(o => { LogT(); });
+            // One writer at a time: a second File.AppendText on the open log fails (sharing violation), and its line waited for the next message.
+            ThreadPool.QueueUserWorkItem(o => { lock (logQueue) LogT(); });
         }
 
         static private void LogT()

@@ -38,12 +38,21 @@ namespace PelviRio.Tests
 
         private readonly ValbeVio service;
         private readonly List<Action> undo = new List<Action>();
-        public HubJobTests(Hub hub) { service = hub.Service; }
+        // The schema upgrade the service runs at start (once per database: the steps keep registry flags).
+        public HubJobTests(Hub hub)
+        {
+            service = hub.Service;
+            DBUpgrade.CheckForLanguagesTable();
+            DBUpgrade.CheckForV250FieldAdditions();
+            DBUpgrade.CheckForV300FieldAdditions();
+            DBUpgrade.CheckForV400FieldAdditions();
+            DBUpgrade.CheckForV500FieldAdditions();
+        }
         public void Dispose() { undo.ForEach(a => a()); }
 
         private object Call(string method, params object[] args)
         {
-            return typeof(ValbeVio).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, args);
+            return typeof(ValbeVio).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic).Single(m => m.Name == method && m.GetParameters().Length == args.Length).Invoke(service, args);
         }
 
         // The device end of a pty pair whose other end the hub's serial port (field) has opened.
@@ -105,11 +114,6 @@ namespace PelviRio.Tests
         [Fact]
         public void InovonicsInput2AndTamperQueueWithTheirOwnStateAndReplayWhenTheStationLogsIn()
         {
-            DBUpgrade.CheckForLanguagesTable();
-            DBUpgrade.CheckForV250FieldAdditions();
-            DBUpgrade.CheckForV300FieldAdditions();
-            DBUpgrade.CheckForV400FieldAdditions();
-            DBUpgrade.CheckForV500FieldAdditions();
             Assert.True(GlobalClass.SQLExecute("Insert Into Entries (entryId, entryName) Values (1, 'Lobby');" +
                 "Insert Into InovonicsDeviceTypes (disable, contactType, displayAtEntries, delaySeconds) Values ('False', 'M', '1', 0);" +
                 "Insert Into InovonicsDevices (id, deviceTypeID) Values (1193046, 1)"));
@@ -127,10 +131,46 @@ namespace PelviRio.Tests
 
         private static int Pending()
         {
-            SQLSelect q = new SQLSelect("Select Count(*) From InovonicsPendingCalls");
-            int n = q.rdr.Read() ? q.rdr.GetInt32(0) : -1;
+            return (int)Scalar("Select Count(*) From InovonicsPendingCalls");
+        }
+
+        // The first column of the first row (null: no row).
+        private static object Scalar(string sql)
+        {
+            SQLSelect q = new SQLSelect(sql);
+            object v = q.rdr.Read() ? q.rdr[0] : null;
             q.Close();
-            return n;
+            return v;
+        }
+
+        // A resident (Names row) with these columns; its id.
+        private static long Resident(string columns, string values)
+        {
+            Assert.True(GlobalClass.SQLExecute("Insert Into Names (" + columns + ") Values (" + values + ")"));
+            return Convert.ToInt64(Scalar("Select Max(ID) From Names"));
+        }
+
+        // An STR packet as STRSendPacket frames it: length, command and data, checksum (255 - sum % 256).
+        private static byte[] Frame(params byte[] body)
+        {
+            return new[] { (byte)(body.Length) }.Concat(body).Concat(new[] { (byte)(255 - body.Sum(b => b) % 256) }).ToArray();
+        }
+
+        // A station logged in as entry id (its Entries row added with these extra columns), its login messages read.
+        private NetworkStream Station(int id, string columns = "", string values = "")
+        {
+            Assert.True(GlobalClass.SQLExecute("Insert Into Entries (entryId" + columns + ") Values (" + id + values + ")"));
+            NetworkStream s = Client(ValbeVio.clientsList, 9000 + id);
+            Send(s, "ENTR " + id + ":AEStrPASS " + GlobalClass.sqlPwd + ":AEStr");
+            Messages(s, "IERR ", 1);
+            return s;
+        }
+
+        // The KeyLok stand-in reports a dongle with register 16 = value until the test ends.
+        private void Dongle(int value)
+        {
+            hub::KeyLok.Attach(new Dictionary<int, int> { { 16, value } });
+            undo.Add(() => hub::KeyLok.Attach(null));
         }
 
         // A station or editor handed to the hub's client handler, as ListenForClients hands it over.
@@ -226,6 +266,155 @@ namespace PelviRio.Tests
                 File.Delete(old);
                 File.Delete(recent);
             }
+        }
+
+        [Fact]
+        public void StationScenGoesToTheSdActCentralStationAsSuiteAndZone()
+        {
+            NetworkStream s = Station(2);
+            System.IO.Ports.SerialPort dev = Device("spCS");
+            // (CSOpenCommPort takes the type from Settings.csCommPort when it opens the port itself.)
+            FieldInfo type = typeof(ValbeVio).GetField("centralStationType", BindingFlags.Instance | BindingFlags.NonPublic);
+            type.SetValue(service, "SDACT");
+            undo.Add(() => type.SetValue(service, ""));
+            Send(s, "SCEN 204\0" + "7:AEStr");
+            Assert.Equal("204\rZone #7\r", Encoding.ASCII.GetString(Read(dev, 12)));
+        }
+
+        [Fact]
+        public void Tt33PanelCallIsRefusedWithoutTheDongleAndWithItCallsTheResidentsDeviceAndTellsItsStation()
+        {
+            Assert.True(GlobalClass.SQLExecute("Insert Into STRPanelButtons (resId, button, strStation, strButton) Values (70, 1, 0, 5);" +
+                "Insert Into STRDevices (resId, button, strAddr1, strAddr2) Values (70, 1, '1A', '2')"));
+            NetworkStream s = Station(3, ", usingSTR, strAddr1, strAddr2, tt33Station", ", 'True', '1A', '2', 1");
+            System.IO.Ports.SerialPort dev = Device("spSTR");
+            string log = GlobalClass.appDataPath + "AE v5 Event Log " + DateTime.Now.ToString("yyyy-MM") + ".txt";
+            Func<int> refusals = () => File.Exists(log) ? Regex.Matches(File.ReadAllText(log), "unless an PelviRio v5 dongle").Count : 0;
+            int before = refusals();
+            byte[] press = Frame(57, 0, 5); // pass-through: TT33 station 0, panel button 5
+            dev.Write(press, 0, press.Length);
+            Assert.Equal(Frame(16), Read(dev, 3)); // OK, and no call
+            for (int i = 0; i < 50 && refusals() == before; i++) Thread.Sleep(100);
+            Assert.True(refusals() > before);
+            Assert.Equal(0, dev.BytesToRead);
+
+            Dongle(11);
+            dev.Write(press, 0, press.Length);
+            Assert.Equal(Frame(16).Concat(Frame(73, 0, 0x1A, 2, 1)), Read(dev, 10)); // OK, TT33 call to 1A/2, the last device
+            Assert.Contains("CALT 3", Messages(s, "CALT ", 1));
+        }
+
+        [Fact]
+        public void DoorButtonReleasedDuringATt33CallPulsesTheEntrysDoorRelay()
+        {
+            long res = Resident("button1Type, input1dis", "'S', 'False'");
+            Assert.True(GlobalClass.SQLExecute("Insert Into STRDevices (resId, button, strAddr1, strAddr2) Values (" + res + ", 1, '2B', '4');" +
+                "Insert Into Entries (entryId, tt33Station, usingSerialCommPort, serialCommPort, strDoorRelease, strDoorReleaseB, strDoorReleaseR, strDoorReleaseL) Values (4, 3, 'True', 1, 'True', '1', '3', 0.5)"));
+            System.IO.Ports.SerialPort str = Device("spSTR"), relay = Device("spRelay");
+            int callEntry = GlobalClass.strCallEntry;
+            GlobalClass.strCallEntry = 0; // the call was not placed by an entry
+            undo.Add(() => GlobalClass.strCallEntry = callEntry);
+            byte[] status = Frame(80, 6, 0x2B, 4, 2), release = Frame(48, 0x2B, 4, 128 + 4); // call at 2B/4 from TT33 station 2; its door button released
+            str.Write(status, 0, status.Length);
+            str.Write(release, 0, release.Length);
+            Assert.Equal(new byte[] { 0xFF, 2, 16, 4, 0, 0, 0, 233 }, Read(relay, 8)); // board 1, relay 3 on
+            Assert.Equal(new byte[] { 0xFF, 2, 16, 0, 0, 0, 0, 237 }, Read(relay, 8)); // and off after 0.5 s
+            Assert.Equal(Frame(16).Concat(Frame(79)), Read(str, 6)); // OK, and the call is cancelled
+        }
+
+        [Fact]
+        public void DoorMonitorArmedByTheDoorButtonTripsAfterStrDmSecAndTheCodeDisarmsIt()
+        {
+            long res = Resident("dmCode", "'12'");
+            Assert.True(GlobalClass.SQLExecute("Insert Into STRDevices (resId, button, strAddr1, strAddr2) Values (" + res + ", 1, '4D', '6');" +
+                "Insert Into STRInputs (inputNum, contactType, displayAtEntries) Values (3, 'D', '5');" +
+                "Update Settings Set strDmSec = 1"));
+            NetworkStream s = Station(5);
+            System.IO.Ports.SerialPort dev = Device("spSTR");
+            Action<byte> press = callType => { byte[] f = Frame(48, 0x4D, 6, callType); dev.Write(f, 0, f.Length); Assert.Equal(Frame(16), Read(dev, 3)); };
+            string on = "Select doorMonOn From STRDevices Where resId = " + res;
+            Func<bool, bool> monitor = state => { for (int i = 0; i < 50 && !state.Equals(Scalar(on)); i++) Thread.Sleep(100); return state.Equals(Scalar(on)); }; // (set just after the LED)
+            press(4); // door button: the monitor goes on 2 s later, with the device's LED
+            Assert.Equal(Frame(69, 0x4D, 6, 1), Read(dev, 6));
+            Assert.True(monitor(true));
+            Thread.Sleep(1500); // armed for strDmSec
+            press(3); // the door opens: strDmSec later the input call goes out and the monitor goes off
+            Assert.Equal(Frame(69, 0x4D, 6, 0), Read(dev, 6));
+            Assert.Contains(Messages(s, "INPU ", 1), m => m.StartsWith("INPU ") && m.EndsWith("\0" + 0x4D + "\0" + 6 + "\03\0True\0"));
+            Assert.True(monitor(false));
+
+            press(4);
+            Assert.Equal(Frame(69, 0x4D, 6, 1), Read(dev, 6));
+            Assert.True(monitor(true));
+            press(128 + 5); // MD buttons 1, 2: the code
+            press(128 + 6);
+            Assert.Equal(Frame(69, 0x4D, 6, 0), Read(dev, 6));
+            Assert.True(monitor(false));
+        }
+
+        [Fact]
+        public void SilentStrDeviceIsMarkedInErrorAfterItsMissedTestsAndStationsGetDerr()
+        {
+            long res = Resident("firstName", "'Quiet'");
+            Assert.True(GlobalClass.SQLExecute("Insert Into STRDevices (resId, button, strAddr1, strAddr2) Values (" + res + ", 1, '3C', '5')"));
+            NetworkStream s = Station(6);
+            System.IO.Ports.SerialPort dev = Device("spSTR");
+            // The 15 s test cycle and 3 s reply timeout, shortened.
+            System.Timers.Timer next = (System.Timers.Timer)typeof(ValbeVio).GetField("tmrSTRCheckNextDevice", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            System.Timers.Timer reply = (System.Timers.Timer)typeof(ValbeVio).GetField("tmrSTRDevice", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            next.Interval = 100;
+            reply.Interval = 500;
+            undo.Add(() => { next.Enabled = reply.Enabled = false; next.Interval = 15000; reply.Interval = 3000; });
+            byte[] up = Frame(40).Concat(Frame(80, 0)).ToArray(); // ping, and status: no call active
+            dev.Write(up, 0, up.Length);
+            Thread.Sleep(300);
+            Call("STRSetupDeviceChecking"); // as the handshake starts it
+            for (int tests = 0; tests < 6; )
+            {
+                byte[] f = Read(dev, 1);
+                f = f.Concat(Read(dev, f[0] + 1)).ToArray();
+                if (f[1] != 0x41) continue;
+                if (f[2] == 0x3C && f[3] == 5) tests++;
+                else { byte[] r = Frame(49, f[2], f[3], 0); dev.Write(r, 0, r.Length); } // the other devices answer
+            }
+            Assert.Contains(Messages(s, "DERR [1-9]", 1), m => Regex.IsMatch(m, "^DERR [1-9]"));
+            Assert.True((bool)Scalar("Select err From STRDevices Where resId = " + res));
+        }
+
+        [Fact]
+        public void LogEntryOfAnEntryWithAStillCameraKeepsItsPicture()
+        {
+            MemoryStream jpeg = new MemoryStream();
+            using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(8, 8)) b.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+            TcpListener camera = new TcpListener(IPAddress.Loopback, 0);
+            camera.Start();
+            undo.Add(camera.Stop);
+            camera.AcceptTcpClientAsync().ContinueWith(t =>
+            {
+                using (TcpClient c = t.Result)
+                using (StreamReader r = new StreamReader(c.GetStream()))
+                {
+                    while (r.ReadLine() != "") { }
+                    byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: image/jpeg\r\nContent-Length: " + jpeg.Length + "\r\n\r\n").Concat(jpeg.ToArray()).ToArray();
+                    c.GetStream().Write(reply, 0, reply.Length);
+                }
+            });
+            Assert.True(GlobalClass.SQLExecute("Insert Into Entries (entryId, ipCamURL) Values (7, 'http://127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port + "/still.jpg')"));
+            Call("DBLog", 0L, "Camera test", "", 7);
+            object photo = null;
+            for (int i = 0; i < 100 && !(photo is byte[]); i++) { Thread.Sleep(100); photo = Scalar("Select photo From Logs Where action = 'Camera test'"); }
+            Assert.Equal(jpeg.ToArray(), photo);
+        }
+
+        [Fact]
+        public void DongleCheckRecordsNoDongleTheLicenceDongleOrAnother()
+        {
+            Func<int> status = () => { Call("CheckForDongle"); return Convert.ToInt32(Scalar("Select dongleStatus From Settings")); };
+            Assert.Equal(0, status());
+            Dongle(11);
+            Assert.Equal(1, status());
+            Dongle(1);
+            Assert.Equal(2, status());
         }
     }
 }
