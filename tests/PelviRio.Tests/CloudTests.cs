@@ -13,7 +13,7 @@ using Hub = hub::ValbeVio.ValbeVio;
 
 namespace PelviRio.Tests
 {
-    // The hub's side of the cloud services: the "AM" relay link, the mobile push and the backup upload,
+    // The hub's side of the cloud services: the "AM" relay link and the backup upload (the mobile push is in HubJobTests' TT33 panel call),
     // each against a server the test runs on loopback.
     [Collection("hub")]
     public class CloudTests
@@ -71,7 +71,7 @@ namespace PelviRio.Tests
             relay.Stop();
         }
 
-        static HttpListener Portal(out string url)
+        internal static HttpListener Portal(out string url)
         {
             TcpListener free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
@@ -83,7 +83,7 @@ namespace PelviRio.Tests
             return l;
         }
 
-        static string Answer(HttpListenerContext ctx, string json)
+        internal static string Answer(HttpListenerContext ctx, string json)
         {
             string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
             byte[] b = Encoding.UTF8.GetBytes(json);
@@ -91,21 +91,6 @@ namespace PelviRio.Tests
             ctx.Response.OutputStream.Write(b, 0, b.Length);
             ctx.Response.Close();
             return body;
-        }
-
-        [Fact]
-        public async Task PushPostsTheCallAsAFormAndReturnsTheReply()
-        {
-            HttpListener l = Portal(out string url);
-            var got = l.GetContextAsync();
-            var post = Task.Run(() => GlobalClass.PostPageRequest(url + "sendNotification.php",
-                new System.Collections.Generic.List<string> { "instId", "resId", "entryId" },
-                new System.Collections.Generic.List<string> { "42", "7", "a&b" }));
-            HttpListenerContext ctx = await Within(got);
-            Assert.Equal("/service/sendNotification.php", ctx.Request.Url.AbsolutePath);
-            Assert.Equal("instId=42&resId=7&entryId=a%26b", Answer(ctx, "{\"notificationsSent\":1}"));
-            Assert.Equal("{\"notificationsSent\":1}", await Within(post));
-            l.Stop();
         }
 
         [Fact]

@@ -299,9 +299,19 @@ namespace PelviRio.Tests
             Assert.Equal(0, dev.BytesToRead);
 
             Dongle(11);
+            HttpListener portal = CloudTests.Portal(out string url);   // the resident's app is told through the portal
+            typeof(GlobalClass).GetField("apiUrl").SetValue(null, url);
+            FieldInfo instId = typeof(ValbeVio).GetField("instId", BindingFlags.Instance | BindingFlags.NonPublic);
+            instId.SetValue(service, 42L);
+            undo.Add(() => { portal.Stop(); instId.SetValue(service, 0L); });
+            Assert.True(GlobalClass.SQLExecute("Insert Into Emails (resId, email) Values (70, 'res@example.test')"));
+            var push = portal.GetContextAsync();
             dev.Write(press, 0, press.Length);
             Assert.Equal(Frame(16).Concat(Frame(73, 0, 0x1A, 2, 1)), Read(dev, 10)); // OK, TT33 call to 1A/2, the last device
             Assert.Contains("CALT 3", Messages(s, "CALT ", 1));
+            Assert.True(push.Wait(10000));
+            Assert.Equal("/service/sendNotification.php", push.Result.Request.Url.AbsolutePath);
+            Assert.Equal("instId=42&resId=70&entryId=3", CloudTests.Answer(push.Result, "{\"notificationsSent\":1}"));
         }
 
         [Fact]
