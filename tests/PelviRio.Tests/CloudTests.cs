@@ -13,7 +13,7 @@ using Hub = hub::ValbeVio.ValbeVio;
 
 namespace PelviRio.Tests
 {
-    // The hub's side of the cloud services: the "AM" relay link and the backup upload (the mobile push is in HubJobTests' TT33 panel call),
+    // The hub's side of the cloud services: the "AM" relay link (the mobile push and the backup upload are in HubJobTests: TT33 panel call, nightly backup),
     // each against a server the test runs on loopback.
     [Collection("hub")]
     public class CloudTests
@@ -91,25 +91,6 @@ namespace PelviRio.Tests
             ctx.Response.OutputStream.Write(b, 0, b.Length);
             ctx.Response.Close();
             return body;
-        }
-
-        [Fact]
-        public async Task BackupUploadPostsTheFileForTheInstallation()
-        {
-            HttpListener l = Portal(out string url);
-            typeof(GlobalClass).GetField("apiUrl", Any).SetValue(null, url);
-            Hub h = NewHub();
-            typeof(Hub).GetField("instId", Any).SetValue(h, 42L);
-            string file = Path.Combine(Path.GetTempPath(), "PelviRio20261213.bak");
-            File.WriteAllText(file, "backup-bytes");
-            var got = l.GetContextAsync();
-            Call(h, "UploadBackupFileT", file);
-            HttpListenerContext ctx = await Within(got);
-            Assert.Equal("instId=42", ctx.Request.Url.Query.TrimStart('?'));
-            string body = Answer(ctx, "{\"status\":\"OK\",\"message\":\"stored\"}");
-            Assert.Contains("filename=\"PelviRio20261213.bak\"", body);
-            Assert.Contains("backup-bytes", body);
-            l.Stop();
         }
     }
 }

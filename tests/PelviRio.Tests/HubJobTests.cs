@@ -248,24 +248,27 @@ namespace PelviRio.Tests
         }
 
         [Fact]
-        public void NightlyPurgeDeletesBackupsOlderThanThirtyDaysOnly()
+        public void NightlyBackupWritesTheDatabaseToTodaysFileDeletesThoseOlderThanThirtyDaysAndUploadsIt()
         {
             string tag = Guid.NewGuid().ToString("N");
             string old = GlobalClass.appDataPath + "PelviRio" + DateTime.Now.AddDays(-31).ToString("yyyyMMdd") + tag + ".bak";
             string recent = GlobalClass.appDataPath + "PelviRio" + DateTime.Now.AddDays(-29).ToString("yyyyMMdd") + tag + ".bak";
+            string today = GlobalClass.appDataPath + "PelviRio" + DateTime.Now.ToString("yyyyMMdd") + ".bak";
             File.WriteAllText(old, "");
             File.WriteAllText(recent, "");
-            try
-            {
-                Call("PurgeOldBackups");
-                Assert.False(File.Exists(old));
-                Assert.True(File.Exists(recent));
-            }
-            finally
-            {
-                File.Delete(old);
-                File.Delete(recent);
-            }
+            HttpListener portal = CloudTests.Portal(out string url);
+            typeof(GlobalClass).GetField("apiUrl").SetValue(null, url);
+            FieldInfo instId = typeof(ValbeVio).GetField("instId", BindingFlags.Instance | BindingFlags.NonPublic);
+            instId.SetValue(service, 42L);
+            undo.Add(() => { portal.Stop(); instId.SetValue(service, 0L); File.Delete(old); File.Delete(recent); File.Delete(today); });
+            var upload = portal.GetContextAsync();
+            Call("BackupTimer", null, null);   // 03:30
+            Assert.True(new FileInfo(today).Length > 0);
+            Assert.False(File.Exists(old));
+            Assert.True(File.Exists(recent));
+            Assert.True(upload.Wait(10000));
+            Assert.Equal("instId=42", upload.Result.Request.Url.Query.TrimStart('?'));
+            Assert.Contains("filename=\"" + Path.GetFileName(today) + "\"", CloudTests.Answer(upload.Result, "{\"status\":\"OK\",\"message\":\"stored\"}"));
         }
 
         [Fact]
@@ -289,7 +292,13 @@ namespace PelviRio.Tests
             NetworkStream s = Station(3, ", usingSTR, strAddr1, strAddr2, tt33Station", ", 'True', '1A', '2', 1");
             System.IO.Ports.SerialPort dev = Device("spSTR");
             string log = GlobalClass.appDataPath + "AE v5 Event Log " + DateTime.Now.ToString("yyyy-MM") + ".txt";
-            Func<int> refusals = () => File.Exists(log) ? Regex.Matches(File.ReadAllText(log), "unless an PelviRio v5 dongle").Count : 0;
+            // (read sharing the writer's access: a plain read makes the hub's own append fail, and its line wait for the next)
+            Func<int> refusals = () =>
+            {
+                if (!File.Exists(log)) return 0;
+                using (StreamReader r = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return Regex.Matches(r.ReadToEnd(), "unless an PelviRio v5 dongle").Count;
+            };
             int before = refusals();
             byte[] press = Frame(57, 0, 5); // pass-through: TT33 station 0, panel button 5
             dev.Write(press, 0, press.Length);
