@@ -1718,7 +1718,7 @@ namespace PelviRio
             // 
             // cmdShunt0
             // 
-            this.cmdShunt0.Text = "Cancel";
+            this.cmdShunt0.Text = "30 min";
             this.cmdShunt0.UseVisualStyleBackColor = true;
             this.cmdShunt0.Location = new System.Drawing.Point(8, 40);
             this.cmdShunt0.Name = "cmdShunt0";
@@ -1728,7 +1728,7 @@ namespace PelviRio
             // 
             // cmdShunt4
             // 
-            this.cmdShunt4.Text = "60 min";
+            this.cmdShunt4.Text = "8 hours";
             this.cmdShunt4.UseVisualStyleBackColor = true;
             this.cmdShunt4.Location = new System.Drawing.Point(104, 84);
             this.cmdShunt4.Name = "cmdShunt4";
@@ -1738,7 +1738,7 @@ namespace PelviRio
             // 
             // cmdShunt3
             // 
-            this.cmdShunt3.Text = "15 min";
+            this.cmdShunt3.Text = "4 hours";
             this.cmdShunt3.UseVisualStyleBackColor = true;
             this.cmdShunt3.Location = new System.Drawing.Point(8, 84);
             this.cmdShunt3.Name = "cmdShunt3";
@@ -1748,7 +1748,7 @@ namespace PelviRio
             // 
             // cmdShunt2
             // 
-            this.cmdShunt2.Text = "5 min";
+            this.cmdShunt2.Text = "2 hours";
             this.cmdShunt2.UseVisualStyleBackColor = true;
             this.cmdShunt2.Location = new System.Drawing.Point(200, 40);
             this.cmdShunt2.Name = "cmdShunt2";
@@ -1758,7 +1758,7 @@ namespace PelviRio
             // 
             // cmdShunt1
             // 
-            this.cmdShunt1.Text = "1 min";
+            this.cmdShunt1.Text = "1 hour";
             this.cmdShunt1.UseVisualStyleBackColor = true;
             this.cmdShunt1.Location = new System.Drawing.Point(104, 40);
             this.cmdShunt1.Name = "cmdShunt1";
@@ -2260,7 +2260,7 @@ namespace PelviRio
             // frmMain
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 16F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.AutoSize = true;
             this.ClientSize = new System.Drawing.Size(600, 700);
             this.Font = new System.Drawing.Font("Microsoft Sans Serif", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
