@@ -11,7 +11,7 @@ rc=0
 for group in '!~PelviRio.Tests.Station' StationBuildTests StationStartTests StationHubJobTests StationDoorTests StationPackageTests StationCloudTests; do
   case "$group" in '!~'*) filter="FullyQualifiedName$group" ;; *) filter="FullyQualifiedName~PelviRio.Tests.$group" ;; esac
   # A test host that Mono itself crashes (a native abort, not a failed test) runs its group once more.
-  xvfb-run -a dotnet test PelviRio.sln --no-build --filter "$filter" | tee /tmp/pelvirio-tests.log
+  xvfb-run -a dotnet test PelviRio.sln --no-build --filter "$filter" 2>&1 | tee /tmp/pelvirio-tests.log   # "Test Run Aborted" comes on stderr
   if [ "${PIPESTATUS[0]}" -ne 0 ]; then
     grep -q "Test Run Aborted" /tmp/pelvirio-tests.log && xvfb-run -a dotnet test PelviRio.sln --no-build --filter "$filter" || rc=1
   fi

@@ -11,7 +11,6 @@ using System.Windows.Forms;
 using Xunit;
 using frmMain = station::PelviRio.frmMain;
 using GlobalClass = station::QwikAccessEditor.GlobalClass;
-using DBUpgrade = station::ValbeVio.DBUpgrade;
 
 namespace PelviRio.Tests
 {
@@ -49,14 +48,7 @@ namespace PelviRio.Tests
                 p.OutputDataReceived += (o, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
                 p.BeginOutputReadLine();
             }
-            // the schema as the station's start leaves it (StationForm has cleared the once-only flags)
-            GlobalClass.dbConnected = true;
-            DBUpgrade.CheckForLanguagesTable();
-            DBUpgrade.CheckForV250FieldAdditions();
-            DBUpgrade.CheckForV300FieldAdditions();
-            DBUpgrade.CheckForV400FieldAdditions();
-            DBUpgrade.CheckForV500FieldAdditions();
-            St.Exec("Insert Into Entries (entryId, entryName, language, welcomeTime, usingModem, phoneDevice, talkListen, displayTabs, maxCallLen, twoLines, displayStaff, " +
+            St.Seed("Insert Into Entries (entryId, entryName, language, welcomeTime, usingModem, phoneDevice, talkListen, displayTabs, maxCallLen, twoLines, displayStaff, " +
                 "usingSerialCommPort, serialCommPort, serialCommPort2, tenantAccess, taRelayBoard, taRelay, taRelayLength, usingCommonWires, switchConsole, dtmfCommPort, usingSTR, camera, " +
                 "keyboardType, hideKeyboard, mesLine1, mesLine2, mesLine3, minimize, voice, sortBySuite, displayNotes, displayPhoto, firstNameSearch, canEditMailRoom, displayPackageIcon, " +
                 "messaging, dName, dSuite, dFloor, dBuilding, slideShow, slideChange, hideSlideText, holidayThemed, hideHolidayText, dButton1, dButton2, dButton3, callBoxTime, usingWelcomeButton) " +

@@ -10,7 +10,6 @@ using System.Text;
 using System.Windows.Forms;
 using Xunit;
 using GlobalClass = station::QwikAccessEditor.GlobalClass;
-using DBUpgrade = station::ValbeVio.DBUpgrade;
 using Timer = System.Windows.Forms.Timer;
 
 namespace PelviRio.Tests
@@ -105,13 +104,7 @@ namespace PelviRio.Tests
             using (StationForm st = new StationForm())
             using (Hub hub = new Hub(st))
             {
-                GlobalClass.dbConnected = true;
-                DBUpgrade.CheckForLanguagesTable();
-                DBUpgrade.CheckForV250FieldAdditions();
-                DBUpgrade.CheckForV300FieldAdditions();
-                DBUpgrade.CheckForV400FieldAdditions();
-                DBUpgrade.CheckForV500FieldAdditions();
-                st.Exec("Insert Into Entries (entryId, entryName, welcomeTime, usingModem, displayStaff, usingSerialCommPort, camera, minimize, voice, dName, dSuite, dFloor, " +
+                st.Seed("Insert Into Entries (entryId, entryName, welcomeTime, usingModem, displayStaff, usingSerialCommPort, camera, minimize, voice, dName, dSuite, dFloor, " +
                     "dBuilding, dButton1, dButton2, dButton3, slideShow, slideChange, hideSlideText, holidayThemed, hideHolidayText, callBoxTime, usingSTR, strQwikID, strAddr1, " +
                     "strAddr2, canTurnOnDoorMon, hideKeyboard, sortBySuite, displayNotes, displayPhoto, firstNameSearch, canEditMailRoom, displayPackageIcon, messaging) Values " +
                     "(1, 'Lobby', 30, 0, 0, 0, 0, 0, 0, 1, 1, 0, 0, 1, 0, 0, 0, 5, 0, 0, 0, 30, 1, 1, '1', '1', 1, 0, 0, 0, 0, 0, 0, 0, 0);" +
@@ -122,12 +115,6 @@ namespace PelviRio.Tests
                 st.Start();
                 hub.Login();
                 job(st, hub);
-                hub.Dispose();   // the read loop ends while this form is the station: its static reconnect timer then stops with it
-                for (int i = 0; i < 500 && st.Get<System.ComponentModel.BackgroundWorker>("bgwHub").IsBusy; i++)
-                {
-                    Application.DoEvents();
-                    System.Threading.Thread.Sleep(10);
-                }
             }
         }
 
@@ -148,7 +135,11 @@ namespace PelviRio.Tests
         {
             Control c = st.Get<Control>(control);
             if (handler == null) ((Button)c).PerformClick();
-            else if (handler == "_Click") st.Call(control + handler, c, EventArgs.Empty);
+            else if (handler == "_Click")   // an icon: shown and inside its panel, where a user can reach it
+            {
+                Assert.True(c.Visible && c.Parent.ClientRectangle.Contains(c.Bounds), control + " " + c.Bounds + " in " + c.Parent.ClientSize);
+                st.Call(control + handler, c, EventArgs.Empty);
+            }
             else foreach (string h in handler == "_Mouse" ? new[] { "_MouseDown", "_MouseUp" } : new[] { handler })
                 st.Call(control + h, c, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
         }

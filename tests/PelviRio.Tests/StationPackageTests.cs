@@ -12,7 +12,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using GlobalClass = station::QwikAccessEditor.GlobalClass;
-using DBUpgrade = station::ValbeVio.DBUpgrade;
 
 namespace PelviRio.Tests
 {
@@ -126,13 +125,7 @@ namespace PelviRio.Tests
         static StationForm Station(string cameraUrl, string sql = "")
         {
             StationForm st = new StationForm();
-            GlobalClass.dbConnected = true;
-            DBUpgrade.CheckForLanguagesTable();
-            DBUpgrade.CheckForV250FieldAdditions();
-            DBUpgrade.CheckForV300FieldAdditions();
-            DBUpgrade.CheckForV400FieldAdditions();
-            DBUpgrade.CheckForV500FieldAdditions();
-            st.Exec("Insert Into Entries (entryId, entryName, welcomeTime, usingModem, displayStaff, usingSerialCommPort, camera, ipCamURL, minimize, voice, dName, dSuite, dFloor, dBuilding, " +
+            st.Seed("Insert Into Entries (entryId, entryName, welcomeTime, usingModem, displayStaff, usingSerialCommPort, camera, ipCamURL, minimize, voice, dName, dSuite, dFloor, dBuilding, " +
                 "dButton1, dButton2, dButton3, slideShow, slideChange, hideSlideText, holidayThemed, hideHolidayText, callBoxTime, usingSTR, strQwikID, " +
                 "canTurnOnDoorMon, hideKeyboard, sortBySuite, displayNotes, displayPhoto, takePhotos, firstNameSearch, canEditMailRoom, displayPackageIcon, requireSignature, scanPackages, messaging, displayQwikCAM) Values " +
                 "(1, 'Lobby', 30, 0, 0, 0, " + (cameraUrl == null ? "0, ''" : "1, '" + cameraUrl + "'") + ", 0, 0, 1, 1, 0, 0, 1, 0, 0, 0, 5, 0, 0, 0, 30, 0, 0, 0, 0, 0, 0, 1, 1, 0, 1, 1, 1, 1, 1, 1);" +
@@ -159,7 +152,13 @@ namespace PelviRio.Tests
 
         static void Click(StationForm st, string button) => st.Get<Button>(button).PerformClick();
 
-        static void Handler(StationForm st, string method) => st.Call(method, st.Get<Control>(method.Substring(0, method.IndexOf('_'))), EventArgs.Empty);
+        /// <summary>A touch on an icon: shown and inside its panel, where a user can reach it; then its click handler.</summary>
+        static void Handler(StationForm st, string method)
+        {
+            Control c = st.Get<Control>(method.Substring(0, method.IndexOf('_')));
+            Assert.True(c.Visible && c.Parent.ClientRectangle.Contains(c.Bounds), c.Name + " " + c.Bounds + " in " + c.Parent.ClientSize);
+            st.Call(method, c, EventArgs.Empty);
+        }
 
         /// <summary>The resident signs on the pad (the pen drawn across it) and presses OK.</summary>
         static bool Sign(Form f)
@@ -368,7 +367,8 @@ namespace PelviRio.Tests
                 // the camera changed to a still one (the hub says reload): the next row's photo is downloaded
                 st.Exec("Update Entries Set ipCamURL = '" + cam.Url + "still.jpg'");
                 hub.Send("UPDE");
-                st.Pump(() => !st.Get<station::PelviRio.Settings>("settings").ipCamURL_Mjpeg);
+                // the whole reload: it ends by clearing the photos folder, where the row's download goes
+                st.Pump(() => !st.Get<station::PelviRio.Settings>("settings").ipCamURL_Mjpeg && !st.Get<System.ComponentModel.BackgroundWorker>("bgwLoadSettings").IsBusy);
                 Click(st, "cmdAddPackage");
                 st.Pump(() => Convert.ToInt32(Scalar("Select Count(*) From Logs Where action = 'Package Delivery' And photo Is Not Null")) == 2);
             }

@@ -2,6 +2,7 @@ extern alias station;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Linq;
@@ -12,6 +13,7 @@ using Microsoft.Win32;
 using Xunit;
 using frmMain = station::PelviRio.frmMain;
 using GlobalClass = station::QwikAccessEditor.GlobalClass;
+using DBUpgrade = station::ValbeVio.DBUpgrade;
 
 namespace PelviRio.Tests
 {
@@ -31,6 +33,21 @@ namespace PelviRio.Tests
         public frmMain Form;
         readonly Dictionary<string, Dictionary<string, object>> saved = new Dictionary<string, Dictionary<string, object>>();
         System.Windows.Forms.Timer dialogs;
+        SynchronizationContext previous;
+
+        /// <summary>
+        /// Posts to the thread that made it. Mono's WindowsFormsSynchronizationContext posts to the thread of the
+        /// process's first control, and xunit runs each test on a pool thread of its own choosing: there the
+        /// station's BackgroundWorkers (settings load, hub link) would never report back.
+        /// </summary>
+        sealed class ThisThread : SynchronizationContext
+        {
+            readonly Control control = new Control();
+            public ThisThread() { control.CreateControl(); }
+            public override void Post(SendOrPostCallback d, object state) => control.BeginInvoke(d, state);
+            public override void Send(SendOrPostCallback d, object state) => control.Invoke(d, state);
+            public override SynchronizationContext CreateCopy() => this;
+        }
 
         public StationForm()
         {
@@ -52,6 +69,18 @@ namespace PelviRio.Tests
             using (SqlCommand cmd = new SqlCommand(sql, cn)) { cn.Open(); cmd.ExecuteNonQuery(); }
         }
 
+        /// <summary>The schema upgraded as the station's start does (the constructor has cleared the once-only flags), then Exec(sql).</summary>
+        public void Seed(string sql)
+        {
+            GlobalClass.dbConnected = true;
+            DBUpgrade.CheckForLanguagesTable();
+            DBUpgrade.CheckForV250FieldAdditions();
+            DBUpgrade.CheckForV300FieldAdditions();
+            DBUpgrade.CheckForV400FieldAdditions();
+            DBUpgrade.CheckForV500FieldAdditions();
+            Exec(sql);
+        }
+
         /// <summary>new frmMain() and Show, as Application.Run does; then pumps until the settings are loaded.</summary>
         public void Start(bool waitForWelcome = true)
         {
@@ -62,6 +91,9 @@ namespace PelviRio.Tests
                 if (i > 1200) throw new InvalidOperationException("another " + name + " process runs: the station would exit");
                 Thread.Sleep(100);
             }
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new ThisThread());
             dialogs = new System.Windows.Forms.Timer { Interval = 100 };
             dialogs.Tick += delegate
             {
@@ -122,19 +154,36 @@ namespace PelviRio.Tests
             }
         }
 
+        void StopTimers()
+        {
+            foreach (FieldInfo f in typeof(frmMain).GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).Where(f => typeof(System.Timers.Timer).IsAssignableFrom(f.FieldType)))
+                ((System.Timers.Timer)f.GetValue(f.IsStatic ? null : Form))?.Stop();
+        }
+
         public void Dispose()
         {
             try
             {
                 if (Form != null)
                 {
-                    foreach (FieldInfo f in typeof(frmMain).GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).Where(f => typeof(System.Timers.Timer).IsAssignableFrom(f.FieldType)))
-                        ((System.Timers.Timer)f.GetValue(f.IsStatic ? null : Form))?.Stop();
+                    StopTimers();
                     Field("closeForm").SetValue(Form, true);
                     Form.Close();
+                    // The close ends the form's links; their workers finish on this thread's message loop and
+                    // re-arm the static timers (a hub reconnect), which would outlive the form, so let them end first.
+                    BackgroundWorker[] workers = typeof(frmMain).GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Where(f => f.FieldType == typeof(BackgroundWorker)).Select(f => (BackgroundWorker)f.GetValue(Form)).ToArray();
+                    for (Stopwatch sw = Stopwatch.StartNew(); workers.Any(w => w != null && w.IsBusy) && sw.ElapsedMilliseconds < 5000; Thread.Sleep(10))
+                        Application.DoEvents();
+                    StopTimers();
                     Form.Dispose();
                 }
-                dialogs?.Dispose();
+                if (dialogs != null)
+                {
+                    dialogs.Dispose();
+                    SynchronizationContext.SetSynchronizationContext(previous);
+                    WindowsFormsSynchronizationContext.AutoInstall = true;
+                }
             }
             finally
             {
