@@ -28,9 +28,9 @@ namespace PelviRio.Tests
             readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             public readonly string Url;
 
-            public Camera()
+            public Camera(byte[] jpeg = null)
             {
-                byte[] jpeg = TestImages.Jpeg(64, 48);
+                jpeg = jpeg ?? TestImages.Jpeg(64, 48);
                 listener.Start();
                 Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
                 new Thread(() =>
@@ -375,20 +375,25 @@ namespace PelviRio.Tests
         }
 
         [Fact]
-        public void TheScannerWindowOpensThePackagesOfTheResidentWhoseTrackingCodeIsScanned()
+        public void TheScannerWindowOpensThePackagesOfTheResidentWhoseLabelTheCameraReads()
         {
-            using (StationForm st = Station(null, "Insert Into Packages (nameId, packageType, packageDate, trackingCode) Values (2, 1, GetDate(), '1Z999AA10123456784');"))
+            byte[] label;
+            using (System.Drawing.Bitmap qr = new ZXing.BarcodeWriter { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 240, Height = 240 } }.Write("1Z999AA10123456784"))
+            using (MemoryStream ms = new MemoryStream())
+            {
+                qr.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
+                label = ms.ToArray();
+            }
+            using (Camera cam = new Camera(label))
+            using (StationForm st = Station(cam.Url + "still.jpg", "Insert Into Packages (nameId, packageType, packageDate, trackingCode) Values (2, 1, GetDate(), '1Z999AA10123456784');"))
             {
                 st.Start();
                 // the header's scanner icon, the second from the right (packages, scanner)
                 Control header = st.Get<Control>("picDirHeader");
                 st.Call("picDirHeader_MouseUp", header, new MouseEventArgs(MouseButtons.Left, 1, header.Width - 20 - 42, 70, 0));
                 Form scanner = Application.OpenForms.Cast<Form>().Single(f => f.Text == "Scan Package");
-                TextBox code = scanner.Controls.OfType<TextBox>().Single();
-                code.Text = "1Z999AA10123456784";   // a hand scanner types the code and Enter
-                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(code, new object[] { new KeyEventArgs(Keys.Enter) });
+                st.Pump(() => st.Get<Control>("pnlPackages").Visible);   // the label held up to the entry's IP camera
                 Assert.False(scanner.Visible);
-                Assert.True(st.Get<Control>("pnlPackages").Visible);
                 Assert.Equal("Cole, Bob", st.Get<Label>("lblCallName").Text);
                 Assert.Equal("United Parcel Service", st.Get<ListView>("lstPackages").Items.Cast<ListViewItem>().Single().Text);
             }
