@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
-# Builds once, then runs each group of tests in a test host of its own: a station test class leaves the
-# station's static timers and settings behind in its process, and the station exits while another process
-# of its name runs, so the groups run one after another.
+# Builds once, then runs each group of tests in a test host of its own, one after another (the station exits
+# while another process of its name runs): a test host that Mono itself aborts (seen rarely, a heap fault in
+# native drawing code) then costs only its group's rerun.
 set -u
 cd "$(dirname "$0")/.."
 stubs/serial/build.sh || exit 1

@@ -210,9 +210,11 @@ namespace PelviRio.Tests
         [Fact]
         public void StrInputCallIsShownInItsColourAcknowledgedAndClosed()
         {
-            Run("Insert Into STRInputs (inputNum, disable, descr, contactType, displayAtEntries, logEvent, displayColor) Values (3, 0, 'Pull Cord', 'M', '1', 'Y', 'G');" +
-                "Insert Into STRInputCalls (callTime, strCallAddr1, strCallAddr2, inputNum) Values (GetDate(), '2', '5', 3)", (st, hub) =>   // saved by the hub
+            Run("Insert Into STRInputs (inputNum, disable, descr, contactType, displayAtEntries, logEvent, displayColor) Values (3, 0, 'Pull Cord', 'M', '1', 'Y', 'G')", (st, hub) =>
             {
+                // Saved by the hub, then told: seeded before the start, the station would show it from the database
+                // and the INPU, handled later, would show it again after the close.
+                st.Exec("Insert Into STRInputCalls (callTime, strCallAddr1, strCallAddr2, inputNum) Values (GetDate(), '2', '5', 3)");
                 hub.Send("INPU " + Msg(1, 2, 5, 3, true, ""));
                 st.Pump(() => st.Get<Control>("pnlSTRInput").Visible);
                 Assert.Equal("Pull Cord", st.Get<Label>("lblSTRInputDescr").Text);
