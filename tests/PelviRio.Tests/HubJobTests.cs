@@ -166,6 +166,17 @@ namespace PelviRio.Tests
             return s;
         }
 
+        // The portal (GlobalClass.apiUrl) on loopback, with the hub logged in to the cloud as installation 42, until the test ends.
+        private HttpListener Portal()
+        {
+            HttpListener portal = CloudTests.Portal(out string url);
+            typeof(GlobalClass).GetField("apiUrl").SetValue(null, url);
+            FieldInfo instId = typeof(ValbeVio).GetField("instId", BindingFlags.Instance | BindingFlags.NonPublic);
+            instId.SetValue(service, 42L);
+            undo.Add(() => { portal.Stop(); instId.SetValue(service, 0L); });
+            return portal;
+        }
+
         // The KeyLok stand-in reports a dongle with register 16 = value until the test ends.
         private void Dongle(int value)
         {
@@ -256,12 +267,8 @@ namespace PelviRio.Tests
             string today = GlobalClass.appDataPath + "PelviRio" + DateTime.Now.ToString("yyyyMMdd") + ".bak";
             File.WriteAllText(old, "");
             File.WriteAllText(recent, "");
-            HttpListener portal = CloudTests.Portal(out string url);
-            typeof(GlobalClass).GetField("apiUrl").SetValue(null, url);
-            FieldInfo instId = typeof(ValbeVio).GetField("instId", BindingFlags.Instance | BindingFlags.NonPublic);
-            instId.SetValue(service, 42L);
-            undo.Add(() => { portal.Stop(); instId.SetValue(service, 0L); File.Delete(old); File.Delete(recent); File.Delete(today); });
-            var upload = portal.GetContextAsync();
+            undo.Add(() => { File.Delete(old); File.Delete(recent); File.Delete(today); });
+            var upload = Portal().GetContextAsync();
             Call("BackupTimer", null, null);   // 03:30
             Assert.True(new FileInfo(today).Length > 0);
             Assert.False(File.Exists(old));
@@ -308,13 +315,8 @@ namespace PelviRio.Tests
             Assert.Equal(0, dev.BytesToRead);
 
             Dongle(11);
-            HttpListener portal = CloudTests.Portal(out string url);   // the resident's app is told through the portal
-            typeof(GlobalClass).GetField("apiUrl").SetValue(null, url);
-            FieldInfo instId = typeof(ValbeVio).GetField("instId", BindingFlags.Instance | BindingFlags.NonPublic);
-            instId.SetValue(service, 42L);
-            undo.Add(() => { portal.Stop(); instId.SetValue(service, 0L); });
             Assert.True(GlobalClass.SQLExecute("Insert Into Emails (resId, email) Values (70, 'res@example.test')"));
-            var push = portal.GetContextAsync();
+            var push = Portal().GetContextAsync();   // the resident's app is told through the portal
             dev.Write(press, 0, press.Length);
             Assert.Equal(Frame(16).Concat(Frame(73, 0, 0x1A, 2, 1)), Read(dev, 10)); // OK, TT33 call to 1A/2, the last device
             Assert.Contains("CALT 3", Messages(s, "CALT ", 1));
@@ -403,26 +405,14 @@ namespace PelviRio.Tests
         [Fact]
         public void LogEntryOfAnEntryWithAStillCameraKeepsItsPicture()
         {
-            MemoryStream jpeg = new MemoryStream();
-            using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(8, 8)) b.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
-            TcpListener camera = new TcpListener(IPAddress.Loopback, 0);
-            camera.Start();
-            undo.Add(camera.Stop);
-            camera.AcceptTcpClientAsync().ContinueWith(t =>
-            {
-                using (TcpClient c = t.Result)
-                using (StreamReader r = new StreamReader(c.GetStream()))
-                {
-                    while (r.ReadLine() != "") { }
-                    byte[] reply = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: image/jpeg\r\nContent-Length: " + jpeg.Length + "\r\n\r\n").Concat(jpeg.ToArray()).ToArray();
-                    c.GetStream().Write(reply, 0, reply.Length);
-                }
-            });
-            Assert.True(GlobalClass.SQLExecute("Insert Into Entries (entryId, ipCamURL) Values (7, 'http://127.0.0.1:" + ((IPEndPoint)camera.LocalEndpoint).Port + "/still.jpg')"));
+            byte[] jpeg = TestImages.Jpeg(8, 8);
+            StationPackageTests.Camera camera = new StationPackageTests.Camera(jpeg);
+            undo.Add(camera.Dispose);
+            Assert.True(GlobalClass.SQLExecute("Insert Into Entries (entryId, ipCamURL) Values (7, '" + camera.Url + "still.jpg')"));
             Call("DBLog", 0L, "Camera test", "", 7);
             object photo = null;
             for (int i = 0; i < 100 && !(photo is byte[]); i++) { Thread.Sleep(100); photo = Scalar("Select photo From Logs Where action = 'Camera test'"); }
-            Assert.Equal(jpeg.ToArray(), photo);
+            Assert.Equal(jpeg, photo);
         }
 
         [Fact]

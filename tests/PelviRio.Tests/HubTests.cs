@@ -63,12 +63,15 @@ namespace PelviRio.Tests
 
     static class TestImages
     {
-        public static byte[] Jpeg(int width, int height)
+        public static byte[] Jpeg(int width, int height) => Jpeg(new System.Drawing.Bitmap(width, height));
+
+        /// <summary>The image as a JPEG file's bytes; the image is disposed.</summary>
+        public static byte[] Jpeg(System.Drawing.Bitmap image)
         {
-            using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(width, height))
+            using (image)
             using (MemoryStream ms = new MemoryStream())
             {
-                bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
+                image.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
                 return ms.ToArray();
             }
         }

@@ -99,17 +99,23 @@ namespace PelviRio.Tests
             return d;
         }
 
+        /// <summary>The station started and logged in to the relay as installation 42; Baker, Ann called on one of her buttons.</summary>
+        static void CallAnn(Door d, Cloud cloud, string button)
+        {
+            d.St.Start();
+            cloud.Login(42);
+            d.Type("\r");
+            d.Tap(0);
+            d.Click(button);
+        }
+
         [Fact]
         public void AppCallNotifiesTheResidentsAppAndDialsWhenNoAppGotIt()
         {
             using (Door d = Station())
             using (Cloud cloud = new Cloud(d.St))
             {
-                d.St.Start();
-                cloud.Login(42);
-                d.Type("\r");
-                d.Tap(0);                    // Baker, Ann
-                d.Click("cmdCall2");         // her telephone button
+                CallAnn(d, cloud, "cmdCall2");   // her telephone button
                 Assert.Equal("/service/sendNotification.php?instId=42&resId=1&entryId=1", cloud.Portal("{\"notificationsSent\":0}"));
                 d.Saw(7, "ATDT5551234");
             }
@@ -121,11 +127,7 @@ namespace PelviRio.Tests
             using (Door d = Station("Update Entries Set talkListen = 2"))
             using (Cloud cloud = new Cloud(d.St))
             {
-                d.St.Start();
-                cloud.Login(42);
-                d.Type("\r");
-                d.Tap(0);
-                d.Click("cmdCall2");
+                CallAnn(d, cloud, "cmdCall2");
                 cloud.Portal("{\"notificationsSent\":1}");   // the phone is dialled in 5 s unless the app answers
                 cloud.Send("+OK MOBI 1");
                 d.St.Pump(() => d.Get<Control>("pnlAnsweredByApp").Visible);
@@ -140,11 +142,7 @@ namespace PelviRio.Tests
             using (Door d = Station())
             using (Cloud cloud = new Cloud(d.St))
             {
-                d.St.Start();
-                cloud.Login(42);
-                d.Type("\r");
-                d.Tap(0);
-                d.Click("cmdCall1");         // Ann's relay call: relay 3
+                CallAnn(d, cloud, "cmdCall1");   // her relay call: relay 3
                 d.Saw(5, "relays on: 3");
                 cloud.Send("+OK DOOR 2");     // not the resident being called
                 cloud.Send("+OK DOOR 1");

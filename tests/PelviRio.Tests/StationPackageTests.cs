@@ -23,7 +23,7 @@ namespace PelviRio.Tests
     public class StationPackageTests
     {
         /// <summary>An IP camera: /still.jpg gives one JPEG, any other path an MJPEG stream of it.</summary>
-        sealed class Camera : IDisposable
+        internal sealed class Camera : IDisposable
         {
             readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             public readonly string Url;
@@ -377,13 +377,7 @@ namespace PelviRio.Tests
         [Fact]
         public void TheScannerWindowOpensThePackagesOfTheResidentWhoseLabelTheCameraReads()
         {
-            byte[] label;
-            using (System.Drawing.Bitmap qr = new ZXing.BarcodeWriter { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 240, Height = 240 } }.Write("1Z999AA10123456784"))
-            using (MemoryStream ms = new MemoryStream())
-            {
-                qr.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
-                label = ms.ToArray();
-            }
+            byte[] label = TestImages.Jpeg(new ZXing.BarcodeWriter { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 240, Height = 240 } }.Write("1Z999AA10123456784"));
             using (Camera cam = new Camera(label))
             using (StationForm st = Station(cam.Url + "still.jpg", "Insert Into Packages (nameId, packageType, packageDate, trackingCode) Values (2, 1, GetDate(), '1Z999AA10123456784');"))
             {
