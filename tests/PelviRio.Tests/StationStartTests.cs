@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.SqlClient;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -203,14 +204,22 @@ namespace PelviRio.Tests
         {
             using (StationForm st = new StationForm())
             {
-                st.Exec("Insert Into Entries (entryId, entryName) Values (1, 'Lobby')");
+                // A new zone as the README adds it: the base schema's defaults fill the rest of the row.
+                st.Exec("Insert Into Entries (entryId, entryName) Values (1, N'Lobby')");
                 st.Exec("Insert Into Names (firstName, lastName, company, suite, floor, resType, priority, hide, sortField, inZone) Values " +
                     "('Ann', 'Baker', '', '101', '1', 'R', 0, 0, 'Baker', ',1,'), ('', '', 'Acme Ltd', '202', '2', 'R', 0, 0, 'Acme Ltd', ',1,'), ('Hid', 'Den', '', '303', '3', 'R', 0, 1, 'Den', ',1,')");
+                string log = GlobalClass.appDataPath + "QwikAccess Event Log " + DateTime.Now.ToString("yyyy-MM") + ".txt";
+                long logged = File.Exists(log) ? new FileInfo(log).Length : 0;
                 st.Start();
                 Assert.True(GlobalClass.dbConnected);
                 Assert.Equal(1, GlobalClass.entryId);
                 // the KeyLok stand-in reports no dongle: demo mode, said once the settings are loaded
                 st.Pump(() => st.Messages.Any(m => m.StartsWith("The Demo Version of PelviRio has been started.")));
+                using (FileStream f = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    f.Position = logged;
+                    Assert.DoesNotContain("LoadSettings Error", new StreamReader(f).ReadToEnd());
+                }
 
                 Control welcome = st.Get<Control>("picWelcome");
                 st.Call("picWelcome_MouseDown", welcome, new MouseEventArgs(MouseButtons.Left, 1, welcome.Width / 2, welcome.Height / 2, 0));
