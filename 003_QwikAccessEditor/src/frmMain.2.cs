@@ -237,15 +237,15 @@ namespace QwikAccessEditor
 
         internal bool SaveDb()
         {
-            GlobalClass.sqlServer = txtServer.Text.Trim();
-            GlobalClass.sqlPort = txtPort.Text.Trim();
-            GlobalClass.sqlUid = txtUser.Text.Trim();
-            GlobalClass.sqlPwd = txtPwd.Text;
+            string[] saved = { GlobalClass.sqlServer, GlobalClass.sqlPort, GlobalClass.sqlUid, GlobalClass.sqlPwd };
+            SetLogin(txtServer.Text.Trim(), txtPort.Text.Trim(), txtUser.Text.Trim(), txtPwd.Text);
             DatabaseConnection dc = new DatabaseConnection();
             bool ok = dc.cn.State == ConnectionState.Open;
             dc.cn.Dispose();
             if (!ok)
             {
+                // A refused login is not kept: the saved one stays.
+                SetLogin(saved[0], saved[1], saved[2], saved[3]);
                 Msg(GlobalClass.lastDBConnectionError);
                 return false;
             }
@@ -253,6 +253,14 @@ namespace QwikAccessEditor
             HubClose();
             BuildUI();
             return true;
+        }
+
+        static void SetLogin(string server, string port, string uid, string pwd)
+        {
+            GlobalClass.sqlServer = server;
+            GlobalClass.sqlPort = port;
+            GlobalClass.sqlUid = uid;
+            GlobalClass.sqlPwd = pwd;
         }
         #endregion
     }

@@ -316,7 +316,10 @@ namespace QwikAccessEditor
                 foreach (object[] r in Query("Select locId, " + string.Join(", ", Cols("tag")) + " From STRCardAccessTagLocations Where tagId = @tagId", "@tagId", t[0]))
                     locSched[Convert.ToInt64(r[0])] = r;
                 foreach (object[] r in Select("Select id, location From STRCardAccess Order By location", "LoadTag"))
-                    clbLoc.Items.Add(new ListItem(Str(r[1]), Convert.ToInt32(r[0])), locSched.ContainsKey(Convert.ToInt64(r[0])));
+                    clbLoc.Items.Add(new ListItem(Str(r[1]), Convert.ToInt32(r[0])));
+                // Ticked once all are in: under Mono, Items.Add(item, true) leaves only the first one ticked.
+                for (int i = 0; i < clbLoc.Items.Count; i++)
+                    clbLoc.SetItemChecked(i, locSched.ContainsKey(((ListItem)clbLoc.Items[i]).id));
             }
             ShowSched(schedTag, null, 1);
         }

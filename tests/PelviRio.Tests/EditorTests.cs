@@ -3,6 +3,7 @@ extern alias hub;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -67,6 +68,25 @@ namespace PelviRio.Tests
                 Send(s, "SERC 0,18,52,171,120:AEStr");
                 Pump(() => f.lblSearchPerson.Text == "Lee");
                 Assert.Equal(frmMain.TagNumber("12", "34", "AB", "78"), f.txtSearch.Text);
+            });
+        }
+
+        [Fact]
+        public void ChangeDatabaseKeepsTheSavedLoginWhenTheNewOneIsRefused()
+        {
+            Run((f, s) =>
+            {
+                string port = EditorGlobal.sqlPort;
+                f.txtServer.Text = "127.0.0.1";
+                f.txtPort.Text = port;
+                f.txtUser.Text = "sa";
+                f.txtPwd.Text = "wrong";
+                System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 };
+                t.Tick += (a, e) => { foreach (Form m in Application.OpenForms.Cast<Form>().Where(m => m.Modal).ToArray()) m.Close(); };
+                t.Start();
+                Assert.False(f.SaveDb());
+                t.Dispose();
+                Assert.Equal(new[] { "127.0.0.1", port, "sa", "Ed1tor" }, new[] { EditorGlobal.sqlServer, EditorGlobal.sqlPort, EditorGlobal.sqlUid, EditorGlobal.sqlPwd });
             });
         }
 
@@ -190,6 +210,11 @@ namespace PelviRio.Tests
                 EditorTests.Read(s, "PCRD");
                 EditorTests.Send(s, "PCRD:AEStrCARD 0,18,52:AEStr");
                 EditorTests.Pump(() => f.lvDevices.Items.Count == 1);
+                Answer("Garage");
+                f.StartProg("device", 13);
+                EditorTests.Read(s, "PCRD");
+                EditorTests.Send(s, "PCRD:AEStrCARD 0,18,53:AEStr");
+                EditorTests.Pump(() => f.lvDevices.Items.Count == 2);
                 f.lvDevices.Items[0].Selected = true;
                 Answer("2", "7");
                 f.ProgramDoor();
@@ -205,7 +230,12 @@ namespace PelviRio.Tests
                 EditorTests.Send(s, "PCRD:AEStrCARD 1,18,52,171,120:AEStr");
                 EditorTests.Pump(() => f.lvTags.Items.Count == 1);
                 f.clbLoc.SetItemChecked(0, true);
+                f.clbLoc.SetItemChecked(1, true);
                 f.SaveTag();
+                // Shown again (LoadTag) with both locations ticked, as saved, on the screen too: the second box
+                // looks like the first.
+                Assert.Equal(2, f.clbLoc.CheckedItems.Count);
+                EditorTests.Pump(() => Box(f.clbLoc, 0).SequenceEqual(Box(f.clbLoc, 1)));
                 f.txtCode.Text = "12035";
                 f.SaveCode();
 
@@ -234,6 +264,19 @@ namespace PelviRio.Tests
             GC.SuppressFinalize(hub);
             object ok = typeof(ValbeVio).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(hub, a);
             return new[] { ok }.Concat(a.Skip(args.Length)).ToArray();
+        }
+
+        /// <summary>
+        /// The pixels on the screen of the check box of item i (the square at the left of its row).
+        /// </summary>
+        static int[] Box(CheckedListBox c, int i)
+        {
+            Rectangle r = c.RectangleToScreen(c.GetItemRectangle(i));
+            using (Bitmap b = new Bitmap(r.Height, r.Height))
+            {
+                using (Graphics g = Graphics.FromImage(b)) g.CopyFromScreen(r.Location, Point.Empty, b.Size);
+                return Enumerable.Range(0, b.Width * b.Height).Select(p => b.GetPixel(p % b.Width, p / b.Width).ToArgb()).ToArray();
+            }
         }
 
         /// <summary>
