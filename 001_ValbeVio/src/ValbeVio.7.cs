@@ -1065,7 +1065,8 @@ namespace ValbeVio {
             try {
                 string f = GlobalClass.appDataPath + "photos\\hub_" + DateTime.Now.ToString("MMddyy") + "_" + DateTime.Now.Millisecond.ToString() + ".jpg";
                 GlobalClass.DebugData("f = " + f);
-                e.Bitmap.Save(f);
+                // Through a stream: File maps the path's backslashes (MONO_IOMAP), libgdiplus would not.
+                using (FileStream fs = File.Create(f)) e.Bitmap.Save(fs, ImageFormat.Jpeg);
                 DBLogUpdate(m_mjpeg_log.id, f);
                 m_mjpeg_log.logNextImage = false;
             } catch {

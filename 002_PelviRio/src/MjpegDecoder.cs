@@ -7,7 +7,9 @@ namespace PelviRio
     using System.Threading;
 
     /// <summary>
-    /// Reads an MJPEG stream over HTTP and raises FrameReady once for each JPEG frame in it.
+    /// Reads an MJPEG stream over HTTP and raises FrameReady once for each JPEG frame in it, on the
+    /// synchronization context of the thread that created it or started the stream (a form's), else
+    /// on its reader thread (a service has none).
     /// </summary>
     public class MjpegDecoder
     {
@@ -18,6 +20,7 @@ namespace PelviRio
 
         private volatile bool streamActive;
         private HttpWebRequest request;
+        private SynchronizationContext context = SynchronizationContext.Current;
 
         public event EventHandler<FrameReadyEventArgs> FrameReady;
 
@@ -27,6 +30,7 @@ namespace PelviRio
         public void ParseStream(Uri uri)
         {
             StopStream();
+            context = context ?? SynchronizationContext.Current;
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(uri);
             if (!string.IsNullOrEmpty(uri.UserInfo))
             {
@@ -107,7 +111,9 @@ namespace PelviRio
             {
                 return;
             }
-            handler(this, new FrameReadyEventArgs { FrameBuffer = frame, Bitmap = bitmap });
+            FrameReadyEventArgs e = new FrameReadyEventArgs { FrameBuffer = frame, Bitmap = bitmap };
+            if (context != null) { context.Post(_ => handler(this, e), null); }
+            else { handler(this, e); }
         }
     }
 

@@ -475,20 +475,35 @@ namespace PelviRio
             string code = "";
             try
             {
-                string file;
+                string file = "";
+                Bitmap image = null;
                 if (scannerCamId > 0 || settings.ipCamURL == "")
                     file = TakePhoto(90, scannerCamId);
+                else if (!settings.ipCamURL_Mjpeg)
+                    file = DownloadIPCamStillImage(settings.entryName);
                 else
-                    file = settings.ipCamURL_Mjpeg ? "" : DownloadIPCamStillImage(settings.entryName);
+                {
+                    // One frame of the entry camera's stream (this timer thread has no context: it comes on the reader's).
+                    MjpegDecoder mjpeg = new MjpegDecoder();
+                    System.Threading.ManualResetEvent got = new System.Threading.ManualResetEvent(false);
+                    mjpeg.FrameReady += (s, f) => { image = image ?? f.Bitmap; got.Set(); };
+                    mjpeg.ParseStream(new Uri(settings.ipCamURL));
+                    got.WaitOne(5000);
+                    mjpeg.StopStream();
+                }
                 if (file != "")
                 {
-                    using (Bitmap image = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(file))))
+                    image = new Bitmap(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(file)));
+                    GlobalClass.KillFile(file);
+                }
+                if (image != null)
+                {
+                    using (image)
                     {
                         Result result = qrReader.Decode(image);
                         if (result != null)
                             code = result.Text;
                     }
-                    GlobalClass.KillFile(file);
                 }
             }
             catch (Exception ex)

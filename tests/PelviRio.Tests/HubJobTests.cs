@@ -403,16 +403,24 @@ namespace PelviRio.Tests
         }
 
         [Fact]
-        public void LogEntryOfAnEntryWithAStillCameraKeepsItsPicture()
+        public void LogEntryOfAnEntryWithAStillOrAnMjpegCameraKeepsItsPicture()
         {
             byte[] jpeg = TestImages.Jpeg(8, 8);
             StationPackageTests.Camera camera = new StationPackageTests.Camera(jpeg);
             undo.Add(camera.Dispose);
-            Assert.True(GlobalClass.SQLExecute("Insert Into Entries (entryId, ipCamURL) Values (7, '" + camera.Url + "still.jpg')"));
+            Assert.True(GlobalClass.SQLExecute("Insert Into Entries (entryId, ipCamURL) Values (7, '" + camera.Url + "still.jpg'), (8, '" + camera.Url + "video.mjpg')"));
             Call("DBLog", 0L, "Camera test", "", 7);
-            object photo = null;
-            for (int i = 0; i < 100 && !(photo is byte[]); i++) { Thread.Sleep(100); photo = Scalar("Select photo From Logs Where action = 'Camera test'"); }
-            Assert.Equal(jpeg, photo);
+            Call("DBLog", 0L, "Stream test", "", 8);
+            Func<string, object> photo = action =>
+            {
+                object p = null;
+                for (int i = 0; i < 100 && !(p is byte[]); i++) { Thread.Sleep(100); p = Scalar("Select photo From Logs Where action = '" + action + "'"); }
+                return p;
+            };
+            Assert.Equal(jpeg, photo("Camera test"));
+            // The stream's first frame, saved by the hub as a JPEG file and read into the row.
+            using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(new MemoryStream((byte[])photo("Stream test"))))
+                Assert.Equal(8, b.Width);
         }
 
         [Fact]

@@ -297,6 +297,17 @@ namespace PelviRio.Tests
             }
         }
 
+        /// <summary>The colour on the screen at the middle of the control.</summary>
+        static System.Drawing.Color OnScreen(Control c)
+        {
+            using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(1, 1))
+            {
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(b))
+                    g.CopyFromScreen(c.PointToScreen(new System.Drawing.Point(c.Width / 2, c.Height / 2)), System.Drawing.Point.Empty, b.Size);
+                return b.GetPixel(0, 0);
+            }
+        }
+
         /// <summary>The take-photo panel as the user goes through it: the frame shown is taken, kept, labelled and saved.</summary>
         static void TakePhoto(StationForm st, string label)
         {
@@ -341,7 +352,9 @@ namespace PelviRio.Tests
         [Fact]
         public void CamerasShowInTheQwikCamViewAndGiveEachLogRowItsPhoto()
         {
-            using (Camera cam = new Camera())
+            System.Drawing.Bitmap red = new System.Drawing.Bitmap(64, 48);
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(red)) g.Clear(System.Drawing.Color.Red);
+            using (Camera cam = new Camera(TestImages.Jpeg(red)))
             using (StationForm st = Station(cam.Url + "video.mjpg", "Insert Into RemoteCameras (entryId, cameraLoc, cameraName, cameraFormat, secondCamera) Values (1, 'Garage', 'USB Camera', '640x480', 0);"))
             using (HubEnd hub = new HubEnd(st))
             {
@@ -353,8 +366,13 @@ namespace PelviRio.Tests
                 // QwikCAM: the header's camera icon, the third from the right (packages, scanner, QwikCAM), shows the MJPEG stream
                 Control header = st.Get<Control>("picDirHeader");
                 st.Call("picDirHeader_MouseUp", header, new MouseEventArgs(MouseButtons.Left, 1, header.Width - 20 - 2 * 42, 70, 0));
+                int frameThread = 0;
+                st.Get<station::PelviRio.MjpegDecoder>("m_mjpeg_qc").FrameReady += (o, e) => frameThread = Thread.CurrentThread.ManagedThreadId;
                 Assert.True(st.Get<Control>("pnlQwikCams").Visible);
-                st.Pump(() => st.Get<PictureBox>("picQwikCam").Image != null);
+                // the frames come on the form's thread (here the test's), and the live picture shows on the screen
+                st.Pump(() => frameThread != 0);
+                Assert.Equal(Thread.CurrentThread.ManagedThreadId, frameThread);
+                st.Pump(() => { System.Drawing.Color c = OnScreen(st.Get<PictureBox>("picQwikCam")); return c.R > 200 && c.G < 80 && c.B < 80; });
 
                 // the start is logged with the MJPEG camera's next frame (one frame at a time: the rows wait their turn)
                 st.Pump(() => Scalar("Select photo From Logs Where action = 'Entry Started'") is byte[]);
@@ -374,12 +392,12 @@ namespace PelviRio.Tests
             }
         }
 
-        [Fact]
-        public void TheScannerWindowOpensThePackagesOfTheResidentWhoseLabelTheCameraReads()
+        [Theory, InlineData("still.jpg"), InlineData("video.mjpg")]
+        public void TheScannerWindowOpensThePackagesOfTheResidentWhoseLabelTheCameraReads(string camera)
         {
             byte[] label = TestImages.Jpeg(new ZXing.BarcodeWriter { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 240, Height = 240 } }.Write("1Z999AA10123456784"));
             using (Camera cam = new Camera(label))
-            using (StationForm st = Station(cam.Url + "still.jpg", "Insert Into Packages (nameId, packageType, packageDate, trackingCode) Values (2, 1, GetDate(), '1Z999AA10123456784');"))
+            using (StationForm st = Station(cam.Url + camera, "Insert Into Packages (nameId, packageType, packageDate, trackingCode) Values (2, 1, GetDate(), '1Z999AA10123456784');"))
             {
                 st.Start();
                 // the header's scanner icon, the second from the right (packages, scanner)
