@@ -348,6 +348,7 @@ namespace PelviRio
             // 
             // picCallerID
             // 
+            this.picCallerID.BackColor = System.Drawing.Color.Black;
             this.picCallerID.Location = new System.Drawing.Point(0, 0);
             this.picCallerID.Name = "picCallerID";
             this.picCallerID.Size = new System.Drawing.Size(693, 85);
@@ -1661,6 +1662,7 @@ namespace PelviRio
             // 
             this.picDoorMonitorOff.BackColor = System.Drawing.Color.Transparent;
             this.picDoorMonitorOff.Tag = "";
+            this.picDoorMonitorOff.Image = ((System.Drawing.Image)(resources.GetObject("picDoorMonitorOff.Image")));
             this.picDoorMonitorOff.Location = new System.Drawing.Point(190, 335);
             this.picDoorMonitorOff.Name = "picDoorMonitorOff";
             this.picDoorMonitorOff.Size = new System.Drawing.Size(48, 48);
@@ -1672,6 +1674,7 @@ namespace PelviRio
             // picDoorMonitorShunt
             // 
             this.picDoorMonitorShunt.BackColor = System.Drawing.Color.Transparent;
+            this.picDoorMonitorShunt.Image = ((System.Drawing.Image)(resources.GetObject("picDoorMonitorShunt.Image")));
             this.picDoorMonitorShunt.Location = new System.Drawing.Point(190, 335);
             this.picDoorMonitorShunt.Name = "picDoorMonitorShunt";
             this.picDoorMonitorShunt.Size = new System.Drawing.Size(48, 48);
@@ -1683,6 +1686,7 @@ namespace PelviRio
             // picDoorMonitorOn
             // 
             this.picDoorMonitorOn.BackColor = System.Drawing.Color.Transparent;
+            this.picDoorMonitorOn.Image = ((System.Drawing.Image)(resources.GetObject("picDoorMonitorOn.Image")));
             this.picDoorMonitorOn.Location = new System.Drawing.Point(190, 335);
             this.picDoorMonitorOn.Name = "picDoorMonitorOn";
             this.picDoorMonitorOn.Size = new System.Drawing.Size(48, 48);
