@@ -317,7 +317,7 @@ namespace QwikAccessEditor
                     locSched[Convert.ToInt64(r[0])] = r;
                 foreach (object[] r in Select("Select id, location From STRCardAccess Order By location", "LoadTag"))
                     clbLoc.Items.Add(new ListItem(Str(r[1]), Convert.ToInt32(r[0])));
-                // Ticked once all are in: under Mono, Items.Add(item, true) leaves only the first one ticked.
+                // Ticked once all are in: under Mono, Items.Add(item, true) leaves the last one added drawn unticked.
                 for (int i = 0; i < clbLoc.Items.Count; i++)
                     clbLoc.SetItemChecked(i, locSched.ContainsKey(((ListItem)clbLoc.Items[i]).id));
             }
