@@ -272,11 +272,7 @@ namespace PelviRio.Tests
         static int[] Box(CheckedListBox c, int i)
         {
             Rectangle r = c.RectangleToScreen(c.GetItemRectangle(i));
-            using (Bitmap b = new Bitmap(r.Height, r.Height))
-            {
-                using (Graphics g = Graphics.FromImage(b)) g.CopyFromScreen(r.Location, Point.Empty, b.Size);
-                return Enumerable.Range(0, b.Width * b.Height).Select(p => b.GetPixel(p % b.Width, p / b.Width).ToArgb()).ToArray();
-            }
+            return TestImages.OnScreen(new Rectangle(r.Location, new Size(r.Height, r.Height)));
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 extern alias hub;
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -73,6 +74,16 @@ namespace PelviRio.Tests
             {
                 image.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
                 return ms.ToArray();
+            }
+        }
+
+        /// <summary>The pixels (ARGB) on the screen in r, row by row.</summary>
+        public static int[] OnScreen(System.Drawing.Rectangle r)
+        {
+            using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(r.Width, r.Height))
+            {
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(b)) g.CopyFromScreen(r.Location, System.Drawing.Point.Empty, b.Size);
+                return Enumerable.Range(0, r.Width * r.Height).Select(p => b.GetPixel(p % r.Width, p / r.Width).ToArgb()).ToArray();
             }
         }
     }

@@ -297,17 +297,6 @@ namespace PelviRio.Tests
             }
         }
 
-        /// <summary>The colour on the screen at the middle of the control.</summary>
-        static System.Drawing.Color OnScreen(Control c)
-        {
-            using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(1, 1))
-            {
-                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(b))
-                    g.CopyFromScreen(c.PointToScreen(new System.Drawing.Point(c.Width / 2, c.Height / 2)), System.Drawing.Point.Empty, b.Size);
-                return b.GetPixel(0, 0);
-            }
-        }
-
         /// <summary>The take-photo panel as the user goes through it: the frame shown is taken, kept, labelled and saved.</summary>
         static void TakePhoto(StationForm st, string label)
         {
@@ -372,7 +361,13 @@ namespace PelviRio.Tests
                 // the frames come on the form's thread (here the test's), and the live picture shows on the screen
                 st.Pump(() => frameThread != 0);
                 Assert.Equal(Thread.CurrentThread.ManagedThreadId, frameThread);
-                st.Pump(() => { System.Drawing.Color c = OnScreen(st.Get<PictureBox>("picQwikCam")); return c.R > 200 && c.G < 80 && c.B < 80; });
+                PictureBox pic = st.Get<PictureBox>("picQwikCam");
+                st.Pump(() =>
+                {
+                    // the colour on the screen at the middle of the picture
+                    System.Drawing.Color c = System.Drawing.Color.FromArgb(TestImages.OnScreen(new System.Drawing.Rectangle(pic.PointToScreen(new System.Drawing.Point(pic.Width / 2, pic.Height / 2)), new System.Drawing.Size(1, 1)))[0]);
+                    return c.R > 200 && c.G < 80 && c.B < 80;
+                });
 
                 // the start is logged with the MJPEG camera's next frame (one frame at a time: the rows wait their turn)
                 st.Pump(() => Scalar("Select photo From Logs Where action = 'Entry Started'") is byte[]);
