@@ -105,7 +105,8 @@ namespace PelviRio
             Bitmap bitmap;
             try
             {
-                bitmap = new Bitmap(new MemoryStream(frame));
+                // a 32-bit copy: Mono paints a 24-bit picture drawn at its own size black
+                using (Bitmap decoded = new Bitmap(new MemoryStream(frame))) { bitmap = new Bitmap(decoded); }
             }
             catch (ArgumentException)
             {

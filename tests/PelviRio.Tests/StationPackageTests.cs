@@ -341,7 +341,7 @@ namespace PelviRio.Tests
         [Fact]
         public void CamerasShowInTheQwikCamViewAndGiveEachLogRowItsPhoto()
         {
-            System.Drawing.Bitmap red = new System.Drawing.Bitmap(64, 48);
+            System.Drawing.Bitmap red = new System.Drawing.Bitmap(320, 240);   // picQwikCam's own size
             using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(red)) g.Clear(System.Drawing.Color.Red);
             using (Camera cam = new Camera(TestImages.Jpeg(red)))
             using (StationForm st = Station(cam.Url + "video.mjpg", "Insert Into RemoteCameras (entryId, cameraLoc, cameraName, cameraFormat, secondCamera) Values (1, 'Garage', 'USB Camera', '640x480', 0);"))
