@@ -126,6 +126,7 @@ namespace PelviRio.Tests
             string[] m = Messages(s, "IN2P ", 2);
             Assert.Contains(m, x => x.StartsWith("IN2P ") && x.Contains("\01193046\02\0True\0"));
             Assert.Contains(m, x => x.StartsWith("IN2P ") && x.Contains("\01193046\0T\0True\0"));
+            for (int i = 0; i < 100 && Pending() > 0; i++) Thread.Sleep(100); // each row goes after its call is sent
             Assert.Equal(0, Pending());
         }
 
