@@ -42,7 +42,7 @@ namespace ValbeVio
             catch { }
             try
             {
-                rdr.Dispose();
+                if (rdr != null) rdr.Dispose();
                 cmd.Dispose();
                 cn.Dispose();
             }

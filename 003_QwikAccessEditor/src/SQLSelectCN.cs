@@ -38,7 +38,7 @@ namespace QwikAccessEditor
             catch { }
             try
             {
-                rdr.Dispose();
+                rdr?.Dispose();
                 cmd.Dispose();
             }
             catch { }
