@@ -1081,6 +1081,7 @@ namespace ValbeVio
             catch (Exception ex)
                 {
                 GlobalClass.DebugData("ListenForClients Error - " + ex.Message);
+                return;
                 }
 
             while (!GlobalClass.isStopped)
