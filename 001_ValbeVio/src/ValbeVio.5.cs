@@ -449,7 +449,7 @@ namespace ValbeVio {
                         // The call is raised strDmSec seconds after the trigger. When it fires,
                         // the monitor is also turned off and its LED cleared, so it trips once per
                         // arming.
-                        t.Interval = strDmSec * 1000;
+                        t.Interval = Math.Max(1, strDmSec * 1000);
                         t.Enabled = true;
                     }
                 }
@@ -570,13 +570,13 @@ namespace ValbeVio {
             // A reply that arrives after the no-response timer has fired is dropped, so each test
             // is resolved once, either by a reply or by the timeout.
             if (!tmrSTRDevice.Enabled) return;
-            tmrSTRDevice.Enabled = false;
             long addr1 = br[2];
             long addr2 = br[3];
             if (strDevices.Count == 0) return;
             // A reply is only accepted if it comes from the device currently under test. Replies
             // from any other address are ignored, and that device waits for the timeout instead.
             if (addr1 != strDevices[cSTRDeviceIndex].addr1 || addr2 != strDevices[cSTRDeviceIndex].addr2) return;
+            tmrSTRDevice.Enabled = false;
             // For the listed status values the device's LED is lit. It is switched off only if the
             // database says it should be off; otherwise it is switched on only if it should be on.
             // A LED that already matches is left alone.

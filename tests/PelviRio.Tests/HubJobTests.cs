@@ -396,7 +396,11 @@ namespace PelviRio.Tests
                 byte[] f = Read(dev, 1);
                 f = f.Concat(Read(dev, f[0] + 1)).ToArray();
                 if (f[1] != 0x41) continue;
-                if (f[2] == 0x3C && f[3] == 5) tests++;
+                if (f[2] == 0x3C && f[3] == 5)
+                {
+                    // A reply from another device while this one is under test leaves its timeout running.
+                    if (tests++ == 0) { byte[] other = Frame(49, 0x3D, 5, 0); dev.Write(other, 0, other.Length); }
+                }
                 else { byte[] r = Frame(49, f[2], f[3], 0); dev.Write(r, 0, r.Length); } // the other devices answer
             }
             Assert.Contains(Messages(s, "DERR [1-9]", 1), m => Regex.IsMatch(m, "^DERR [1-9]"));
