@@ -918,7 +918,7 @@ namespace ValbeVio
         private bool CheckPassword(string password)
         {
             bool result = false;
-            if (password.ToLower() == GlobalClass.sqlPwd.ToLower())
+            if (string.Equals(password, GlobalClass.sqlPwd, StringComparison.Ordinal))
             {
                 result = true;
             }
