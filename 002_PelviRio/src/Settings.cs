@@ -149,10 +149,14 @@ namespace PelviRio
                 displaySTRMsgLED = false;
 
                 strDoorRelease = false;
+                strDoorReleaseB = 0;
+                strDoorReleaseR = 0;
+                strDoorReleaseL = 0;
                 canTurnOnDoorMon = false;
 
                 callForwarding = false;
                 displayQwikCAM = false;
+                ipCamURL_Mjpeg = true;
                 logoFilename = "";
                 logoLocation = false;
 
@@ -369,8 +373,7 @@ namespace PelviRio
 
                         // A URL containing ".jpg" after its first character marks the camera as
                         // still-image rather than MJPEG. A match at index 0 does not count,
-                        // because the test is > 0. Otherwise the flag keeps whatever value it had
-                        // before.
+                        // because the test is > 0. Otherwise the flag stays true.
                         if (ipCamURL.ToLower().IndexOf(".jpg") > 0)
                         {
                             ipCamURL_Mjpeg = false;
