@@ -314,7 +314,6 @@ namespace PelviRio
                             building = dr.GetInt16(5);
                         }
 
-                        building = 1;
                         string floor = dr.GetString(6);
 
                         qwikID.resId = id;
@@ -421,16 +420,17 @@ namespace PelviRio
                         // <summary>
                         // POTS calls go here
                         // </summary>
-                        if (qwikID.callNumber.Length == 10) {
+                        double numValue;
+                        if (qwikID.callNumber.Length == 10 && double.TryParse(qwikID.callNumber, out numValue)) {
                             // A 10-digit number such as "5551234567" is shown as "(555) 123-4567".
                             // A 7-digit number is shown as "123-4567".
-                            qwikID.callNumber = string.Format("{0:(###) ###-####}", double.Parse(qwikID.callNumber));
-                        } else if (qwikID.callNumber.Length == 7) {
-                            qwikID.callNumber = string.Format("{0:###-####}", double.Parse(qwikID.callNumber));
-                        } else if (qwikID.callNumber.Length == dongleValue) {
+                            qwikID.callNumber = string.Format("{0:(###) ###-####}", numValue);
+                        } else if (qwikID.callNumber.Length == 7 && double.TryParse(qwikID.callNumber, out numValue)) {
+                            qwikID.callNumber = string.Format("{0:###-####}", numValue);
+                        } else if (qwikID.callNumber.Length == dongleValue && double.TryParse(qwikID.callNumber, out numValue)) {
                             // An 11-digit number such as "15551234567" is shown as "1 (555)
                             // 123-4567".
-                            qwikID.callNumber = string.Format("{0:# (###) ###-####}", double.Parse(qwikID.callNumber));
+                            qwikID.callNumber = string.Format("{0:# (###) ###-####}", numValue);
                         }
 
                         if (qwikID.callName != "") {
@@ -941,18 +941,20 @@ namespace PelviRio
                 m_mjpeg.ParseStream(new Uri(ipCamURL));
                 // The camera view is 320x240 under a 13 px label strip. It sits against the right
                 // edge of the window, 85 px from the top.
-                picPhoto.Width = 320;
-                picPhoto.Height = 240;
-                picPhoto.Left = 0;
-                picPhoto.Top = 13;
-                pnlPhoto.Width = picPhoto.Width;
-                pnlPhoto.Height = 13 + picPhoto.Height;
-                pnlPhoto.Left = WindowWidth() - pnlPhoto.Width;
-                pnlPhoto.Top = 85;
-                lblPhoto.Text = "Click video to close";
-                lblPhoto.Left = pnlPhoto.Width - lblPhoto.Width - 3;
-                pnlPhoto.Visible = true;
-                pnlPhoto.BringToFront();
+                Invoke(new EventHandler(delegate {
+                    picPhoto.Width = 320;
+                    picPhoto.Height = 240;
+                    picPhoto.Left = 0;
+                    picPhoto.Top = 13;
+                    pnlPhoto.Width = picPhoto.Width;
+                    pnlPhoto.Height = 13 + picPhoto.Height;
+                    pnlPhoto.Left = WindowWidth() - pnlPhoto.Width;
+                    pnlPhoto.Top = 85;
+                    lblPhoto.Text = "Click video to close";
+                    lblPhoto.Left = pnlPhoto.Width - lblPhoto.Width - 3;
+                    pnlPhoto.Visible = true;
+                    pnlPhoto.BringToFront();
+                }));
             } else
             {
                 // <summary>
@@ -1006,9 +1008,9 @@ namespace PelviRio
                     if (fromTable == "AdditionalPhotos") {
                         i += 1;
                     }
-                    // The cache file is res{id}_{i}.jpg. i stays 0 for a single photo, so ids from
-                    // Names and Logs share the same file names.
-                    string filePath = GlobalClass.appDataPath + "photos\\res" + id.ToString() + "_" + i.ToString() + ".jpg";
+                    // The cache file is res{id}_{i}.jpg, or log{id}_{i}.jpg for Logs. i stays 0 for a
+                    // single photo, so ids from Names and Logs keep separate file names.
+                    string filePath = GlobalClass.appDataPath + "photos\\" + (fromTable == "Logs" ? "log" : "res") + id.ToString() + "_" + i.ToString() + ".jpg";
                     // An existing file is reused without reading the blob.
                     if (!File.Exists(filePath)) {
                         bool savePhoto = false;
