@@ -531,7 +531,7 @@ public partial class frmMain : System.Windows.Forms.Form
     private void TimerHubReconnect( object source, ElapsedEventArgs e )
     {
         tmrHubReconnect.Enabled = false;
-        ConnectToHub();
+        this.BeginInvoke( (EventHandler) delegate { ConnectToHub(); } );
     }
 
     /// <summary>

@@ -1218,7 +1218,7 @@ namespace PelviRio
             // Stops the timer before retrying so only one attempt runs at a time; ConnectToAM or
             // its completion handlers turn it back on when another try is needed.
             tmrAMReconnect.Enabled = false;
-            ConnectToAM();
+            this.BeginInvoke((EventHandler)delegate { ConnectToAM(); });
         }
         #endregion
     }
