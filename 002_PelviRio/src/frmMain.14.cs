@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Drawing;
+using System.Globalization;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -1025,10 +1026,10 @@ namespace PelviRio
             if (shunt)
             {
                 // The database clock is used so that the shunt end can be compared with GetDate()
-                // in IsDoorMonitorOn. The value is written using the local culture's date format.
+                // in IsDoorMonitorOn. The value is written in an unambiguous ISO 8601 format.
                 DateTime now = GetDateTime();
                 now = now.Add(new TimeSpan(0, 0, 0, length));
-                sql += "dmShuntEnd = '" + now.ToString() + "' ";
+                sql += "dmShuntEnd = '" + now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture) + "' ";
             }
             else
             {
