@@ -433,10 +433,10 @@ namespace PelviRio
                     e.Graphics.DrawString("The following STR Devices are Not Responding:", new Font("Tahoma", 18f), Brushes.Black, new PointF(40f, (float)y));
                     y += 30;
                     errorCount += strDeviceErrCount;
-                    // The helper draws from y but returns nothing, so y here does not advance past
-                    // the STR list; if both lists are shown the wireless heading starts at the
-                    // same y as the first STR device.
+                    // The helper draws from y but returns nothing, so y is advanced here by 25
+                    // pixels per STR device to place the wireless list below it.
                     DrawSTRDeviceErrors(e, y);
+                    y += strDeviceErrCount * 25;
                 }
                 if (usingInovonics && inovonicsDeviceErrCount > 0)
                 {
