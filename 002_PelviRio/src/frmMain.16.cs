@@ -768,7 +768,7 @@ namespace PelviRio
                 {
                     int MAX_HEIGHT = 50;
                     FileStream fs = File.OpenRead(AppLocation() + settings.logoFilename);
-                    installerLogo = Image.FromStream(fs);
+                    using (Image streamImage = Image.FromStream(fs)) installerLogo = new Bitmap(streamImage);
                     // The stream is closed after Image.FromStream has read it.
                     fs.Close(); fs.Dispose();
 
