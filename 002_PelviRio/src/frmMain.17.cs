@@ -689,7 +689,20 @@ namespace PelviRio
         {
             try
             {
+                Control[] removed = new Control[tblContactPhoto.Controls.Count];
+                tblContactPhoto.Controls.CopyTo(removed, 0);
                 tblContactPhoto.Controls.Clear();
+                foreach (Control c in removed)
+                {
+                    PictureBox p = c as PictureBox;
+                    if (p != null && p.Image != null)
+                    {
+                        Image img = p.Image;
+                        p.Image = null;
+                        img.Dispose();
+                    }
+                    c.Dispose();
+                }
                 resPhotos.Clear();
                 lblPhotos.Clear();
             }
@@ -823,6 +836,7 @@ namespace PelviRio
                             tTip.IsBalloon = true;
                             tTip.ToolTipTitle = tmpStr;
                             tTip.InitialDelay = 1;
+                            pic.Disposed += (s, a) => tTip.Dispose();
                         }
                         else
                         {
