@@ -1026,15 +1026,17 @@ namespace PelviRio
 				int pH = WindowHeight();
 				Size bkgSize = new Size(pW, pH);
 
-				// The file is read into memory and its stream closed before scaling, so the file
-				// is not held open. The image is then resized to the window size.
+				// The file is read and its stream closed once the image has been scaled, so the
+				// file is not held open. The image is resized to the window size.
 				FileStream fs = File.OpenRead(fswSlideShowPics.Path + @"\" + bgImages[iIndex]);
 				Image img = Image.FromStream(fs);
+
+				Bitmap oldImage = bgImage;
+				bgImage = new Bitmap(img, bkgSize);
+				if (oldImage != null) oldImage.Dispose();
+				img.Dispose();
 				fs.Close();
 				fs.Dispose();
-
-				bgImage = new Bitmap(img, bkgSize);
-				img.Dispose();
 			}
 			catch (Exception ex)
 			{
