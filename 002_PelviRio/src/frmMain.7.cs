@@ -914,9 +914,9 @@ namespace PelviRio
                         }
                     }
 
-                    // The weekday flag overwrites valid. An out-of-range date can therefore be
-                    // made valid again by the day check.
-                    if ((Convert.ToBoolean(rd["codeDays"])))
+                    // The weekday flag overwrites valid, so the day check only runs while the
+                    // date check has passed.
+                    if (valid && (Convert.ToBoolean(rd["codeDays"])))
                     {
                         if (curDate.DayOfWeek == DayOfWeek.Monday)
                         {

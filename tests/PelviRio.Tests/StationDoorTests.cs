@@ -200,6 +200,18 @@ namespace PelviRio.Tests
         }
 
         [Fact]
+        public void TenantCodeOutsideItsDatesIsNotOfferedOnItsAllowedWeekdays()
+        {
+            using (Door d = Start("Update TenantAccess Set codeDates = 1, codeStartDate = '2020-01-01', codeEndDate = '2020-01-31', " +
+                "codeDays = 1, codeMon = 1, codeTue = 1, codeWed = 1, codeThr = 1, codeFri = 1, codeSat = 1, codeSun = 1"))
+            {
+                d.Pick(0);
+                Assert.True(d.Get<Control>("pnlCall").Visible);
+                Assert.False(d.Get<Control>("lblTenantAccess").Visible);
+            }
+        }
+
+        [Fact]
         public void EachCallButtonFollowsItsOwnDisplaySetting()
         {
             using (Door d = Start("Update Entries Set dButton2 = 0"))
