@@ -1174,7 +1174,7 @@ namespace PelviRio
                     }
 
                     DeActivateRelay(1, 3, true,1);
-                    DeActivateRelay(1, 4, true,1);
+                    DeActivateRelay(1, 4, false,1);
 
                     // Only for "N" calls: also releases the relay chosen for this call.
                     DeActivateRelay(cRelayBoard, cRelay, false,cReplayPort);
