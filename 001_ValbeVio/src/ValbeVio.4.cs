@@ -681,7 +681,6 @@ namespace ValbeVio
                 if (image != "" && File.Exists(image))
                 {
                     SaveImage(image, retId, "photo", cn);
-                    KillFile(image);
                 }
 
 
@@ -705,7 +704,6 @@ namespace ValbeVio
             if (image != "" && File.Exists(image))
             {
                 SaveImage(image, id, "photo");
-                KillFile(image);
             }
         }
 

@@ -1099,6 +1099,7 @@ namespace ValbeVio {
                 cmd.Parameters.Add(new SqlParameter("@" + field, imgdata));
                 cmd.ExecuteNonQuery();
                 cmd.Dispose();
+                KillFile(image);
             } catch (Exception e) {
                 GlobalClass.DebugData("SaveImage Error - " + e.Message);
             }

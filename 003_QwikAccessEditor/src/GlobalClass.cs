@@ -355,12 +355,10 @@ namespace QwikAccessEditor
                 if ((image != "") && File.Exists(image))
                 {
                     SaveImage(image, id, "photo");
-                    KillFile(image);
                 }
                 if ((image2 != "") && File.Exists(image2))
                 {
                     SaveImage(image2, id, "photo2");
-                    KillFile(image2);
                 }
                 // Queues the new row under table "Logs" with resId 0.
                 if (id > 0)
@@ -387,13 +385,12 @@ namespace QwikAccessEditor
             if (image != "" && File.Exists(image))
             {
                 SaveImage(image, id, "photo");
-                KillFile(image);
             }
         }
 
         /// <summary>
         /// The field name is concatenated into the SQL, so it must be a real Logs column name. Only
-        /// the file bytes are passed as a parameter.
+        /// the file bytes are passed as a parameter. The file is deleted once it is stored.
         /// </summary>
         private static void SaveImage(string image, Int64 id, string field)
         {
@@ -407,6 +404,7 @@ namespace QwikAccessEditor
                 cmd.Parameters.Add(new SqlParameter("@" + field, photo));
                 cmd.ExecuteNonQuery();
                 cmd.Dispose();
+                KillFile(image);
             }
             catch (Exception ex)
             {
