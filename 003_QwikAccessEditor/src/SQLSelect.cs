@@ -33,12 +33,12 @@ namespace QwikAccessEditor
         {
             try
             {
-                rdr.Close();
+                rdr?.Close();
             }
             catch { }
             try
             {
-                rdr.Dispose();
+                rdr?.Dispose();
                 cmd.Dispose();
                 cn.Dispose();
             }
