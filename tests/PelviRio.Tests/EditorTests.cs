@@ -107,7 +107,7 @@ namespace PelviRio.Tests
                 sql.Start();
                 port = ((IPEndPoint)sql.LocalEndpoint).Port;
                 sql.Stop();
-                using (Process load = Start(dll, "--data \"" + data + "\" --database PelviRio --script \"" + Path.Combine(root, "001_ValbeVio", "PelviRio.sql") + "\""))
+                using (Process load = Start(dll, "--data \"" + data + "\" --database PelviRio --script \"" + Path.Combine(root, "ValbeVio", "PelviRio.sql") + "\""))
                     Assert.True(load.WaitForExit(60000));
                 server = Start(dll, "--port " + port + " --password " + password + " --data \"" + data + "\"");
             }

@@ -11,7 +11,7 @@ namespace PelviRio.Tests
 {
     /// <summary>
     /// The SQL Server stand-in (stubs/SqlServer) running on a free loopback port, with the base schema
-    /// (001_ValbeVio/PelviRio.sql) loaded into database PelviRio of a data folder of its own.
+    /// (ValbeVio/PelviRio.sql) loaded into database PelviRio of a data folder of its own.
     /// </summary>
     public sealed class SqlServerProcess : IDisposable
     {
@@ -31,7 +31,7 @@ namespace PelviRio.Tests
             Port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
 
-            using (Process load = Start(dll, "--data \"" + Data + "\" --database PelviRio --script \"" + Path.Combine(Root, "001_ValbeVio", "PelviRio.sql") + "\""))
+            using (Process load = Start(dll, "--data \"" + Data + "\" --database PelviRio --script \"" + Path.Combine(Root, "ValbeVio", "PelviRio.sql") + "\""))
             {
                 Assert.True(load.WaitForExit(60000));
                 Assert.Equal(0, load.ExitCode);

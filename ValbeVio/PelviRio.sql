@@ -1,5 +1,5 @@
 -- Base schema of the PelviRio database: the tables and columns that the three programs read or write
--- and that DBUpgrade (001_ValbeVio/src/DBUpgrade.cs) does not create or add. Run once into an empty
+-- and that DBUpgrade (ValbeVio/src/DBUpgrade.cs) does not create or add. Run once into an empty
 -- database named PelviRio (sqlcmd -d PelviRio -i PelviRio.sql); DBUpgrade adds the rest at each start.
 -- Entries columns that the station reads without a null check default to the station's own defaults
 -- (Settings.ResetSettings), so that a new zone row (Insert Into Entries (entryId, entryName) Values (1, N'Lobby'))
