@@ -15,8 +15,7 @@ namespace ValbeVio
                 builder.UserID = GlobalClass.sqlUid;
                 builder.Password = GlobalClass.sqlPwd;
                 builder.InitialCatalog = GlobalClass.sqlDb;
-                string cnStr = builder.ConnectionString;
-                cn.ConnectionString = cnStr;
+                cn.ConnectionString = builder.ConnectionString;
                 // The constructor returns an open connection only when Open succeeds.
                 cn.Open();
             }

@@ -753,9 +753,7 @@ namespace ValbeVio
 						Int64 cIndex = STREntryWithAddress(strAddr1, strAddr2);
 						if (cIndex > 0)
 						{
-							String s2 = "CALT " + entryId.ToString();
-
-							SendToEntry_Index(cIndex, s2);
+							SendToEntry_Index(cIndex, "CALT " + entryId.ToString());
 						}
 
 					}

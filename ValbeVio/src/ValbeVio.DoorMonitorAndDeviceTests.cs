@@ -270,17 +270,14 @@ namespace ValbeVio {
                         // database, and its LED is queued off. A monitor that is off and has no
                         // code gets no LED update.
                         if (dmCode != "") {
-                            var d = new DoorMonLED(addr1, addr2, true);
-                            doorMonLEDs.Add(d);
+                            doorMonLEDs.Add(new DoorMonLED(addr1, addr2, true));
                         } else {
                             GlobalClass.SQLExecute("Update STRDevices Set ledOn = 'False', doorMonOn = 'False', dmShuntEnd = Null Where id = " + id);
-                            var d = new DoorMonLED(addr1, addr2, false);
-                            doorMonLEDs.Add(d);
+                            doorMonLEDs.Add(new DoorMonLED(addr1, addr2, false));
                         }
                     } else {
                         if (dmCode != "") {
-                            var d = new DoorMonLED(addr1, addr2, false);
-                            doorMonLEDs.Add(d);
+                            doorMonLEDs.Add(new DoorMonLED(addr1, addr2, false));
                         }
                     }
                 }
@@ -511,8 +508,7 @@ namespace ValbeVio {
                     if (reader["button"] != DBNull.Value) cButton = Convert.ToInt32(reader["button"]);
                     string deviceType = "";
                     if (reader["deviceType"] != DBNull.Value) deviceType = Convert.ToString(reader["deviceType"]);
-                    var d = new STRDevice(addr1, addr2, resId, cButton, deviceType);
-                    strDevices.Add(d);
+                    strDevices.Add(new STRDevice(addr1, addr2, resId, cButton, deviceType));
                 }
                 reader.Close();
                 reader.Dispose();

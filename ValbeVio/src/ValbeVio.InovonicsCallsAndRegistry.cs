@@ -262,7 +262,7 @@ namespace ValbeVio
             {
                 byte[] bytes = new byte[6];
 
-                bytes[1] = Convert.ToByte(69);
+                bytes[1] = 69;
                 // Convert.ToByte throws for addresses outside 0-255, so the packet is then never
                 // sent and only a debug line is logged.
                 bytes[2] = Convert.ToByte(addr1);
@@ -410,7 +410,7 @@ namespace ValbeVio
                     DateTime callDateTime = Convert.ToDateTime(rdrPend["callDateTime"]);
 
                     // The time is passed in the current culture's text format.
-                    if (InovonicsInputCall(deviceId, callType.ToString(), true, callDateTime.ToString(), false) > 0)
+                    if (InovonicsInputCall(deviceId, callType, true, callDateTime.ToString(), false) > 0)
                     {
                         GlobalClass.SQLExecute("Delete From InovonicsPendingCalls Where id = " + id.ToString());
                     }

@@ -671,8 +671,7 @@ namespace ValbeVio {
 
         private int HighestBoardNumberUsed()
         {
-            int highestBoardNumberUsed = 0;
-            return highestBoardNumberUsed;
+            return 0;
         }
 
         private void CheckForCommToAM(long resId, int entryId)

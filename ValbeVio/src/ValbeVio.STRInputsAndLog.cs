@@ -640,8 +640,7 @@ namespace ValbeVio
                     m_mjpeg_log.entryId = entryId;
                     m_mjpeg_log.logNextImage = true;
 
-                    Uri uriAddress = new Uri(ipCamURL);
-                    m_mjpeg_log.ParseStream(uriAddress);
+                    m_mjpeg_log.ParseStream(new Uri(ipCamURL));
                 }
             }
             catch { }
@@ -719,7 +718,7 @@ namespace ValbeVio
         /// </summary>
         private long STRGetResidentID(long addr1, long addr2)
         {
-            long retResId = (long)0;
+            long retResId = 0;
             String tmpAddr1 = addr1.ToString("X");
             String tmpAddr2 = addr2.ToString("X");
             String strSQL = "Select STRDevices.resId, STRDevices.button, Names.button1Type, Names.button2Type, Names.button3Type From Names INNER JOIN STRDevices ON STRDevices.resId = Names.ID Where STRDevices.strAddr1 = '" + tmpAddr1 + "' And STRDevices.strAddr2 = '" + tmpAddr2 + "'";

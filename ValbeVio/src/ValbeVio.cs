@@ -520,8 +520,7 @@ namespace ValbeVio
 
                 while (logQueue.Count > 0)
                 {
-                    string s = logQueue[0];
-                    txt.WriteLine(s);
+                    txt.WriteLine(logQueue[0]);
                     logQueue.RemoveAt(0);
                 }
 
