@@ -1265,17 +1265,17 @@ namespace ValbeVio
         /// </summary>
         private static bool TableExists(string tableName)
         {
-            bool isField = false;
+            bool isTable = false;
             SQLSelect sqlC = new SQLSelect("Select name From sysobjects Where type = 'U' And name = '" + tableName + "'");
             try
             {
                 if(sqlC.rdr.Read())
-                    isField = true;
+                    isTable = true;
             }
             catch{}
             sqlC.Close();
 
-            return isField;
+            return isTable;
         }
 
         // **********************************************************************

@@ -79,14 +79,14 @@ namespace ValbeVio {
             int emailWaitSec, string msg) {
             if (descr == "") descr = "PelviRio";
             if (msg == "") {
-                GetResidentInfo(resId, out var unit, out var name, out var extraBuildingInfo);
-                if (unit != "") unit += "\n";
+                GetResidentInfo(resId, out var name, out var location, out var phone);
                 if (name != "") name += "\n";
-                if (extraBuildingInfo != "") extraBuildingInfo += "\n";
+                if (location != "") location += "\n";
+                if (phone != "") phone += "\n";
                 // One extra newline is added after the resident block, and only when the block has
                 // content, so a blank line separates it from the footer.
-                if (unit + name + extraBuildingInfo != "") extraBuildingInfo += "\n";
-                msg = descr + "\n\n" + unit + name + extraBuildingInfo + "This message was automatically sent from PelviRio.";
+                if (name + location + phone != "") phone += "\n";
+                msg = descr + "\n\n" + name + location + phone + "This message was automatically sent from PelviRio.";
             }
             // With a wait time the mail is queued instead of sent. The timer later calls back in
             // with a wait of zero and family false, so a delayed send always uses the per-input

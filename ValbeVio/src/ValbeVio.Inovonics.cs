@@ -873,19 +873,19 @@ namespace ValbeVio
 			// started, so the time in it is the event time, not the send time.
 			if (msg == "")
 			{
-				string fname, lname, homePhone;
-				this.GetResidentInfo(resId, out fname, out lname, out homePhone);
-				if (fname != "")
+				string name, location, phone;
+				this.GetResidentInfo(resId, out name, out location, out phone);
+				if (name != "")
 				{
-					fname = fname + " - ";
+					name = name + " - ";
 				}
-				if (lname != "")
+				if (location != "")
 				{
-					lname = lname + " - ";
+					location = location + " - ";
 				}
-				// Format is "descr - first - last - M/d/yy h:mm tt". Empty names are skipped with
+				// Format is "descr - name - location - M/d/yy h:mm tt". Empty parts are skipped with
 				// their separator.
-				msg = descr + " - " + fname + lname + DateTime.Now.ToString("M/d/yy h:mm tt");
+				msg = descr + " - " + name + location + DateTime.Now.ToString("M/d/yy h:mm tt");
 			}
 			// A wait above 0 only schedules the page. The tick calls back here with a wait of 0 to
 			// actually send it. For example, 30 seconds gives an interval of 30000 ms.
@@ -1022,29 +1022,29 @@ namespace ValbeVio
 			{
 				descr = "PelviRio";
 			}
-			string fname, lname, homePhone;
+			string name, location, phone;
 			if (msg == "")
 			{
-				this.GetResidentInfo(resId, out fname, out lname, out homePhone);
-				if (fname != "")
+				this.GetResidentInfo(resId, out name, out location, out phone);
+				if (name != "")
 				{
-					fname = fname + "\n";
+					name = name + "\n";
 				}
-				if (lname != "")
+				if (location != "")
 				{
-					lname = lname + "\n";
+					location = location + "\n";
 				}
-				if (homePhone != "")
+				if (phone != "")
 				{
-					homePhone = homePhone + "\n";
+					phone = phone + "\n";
 				}
 				// One extra newline is added only when resident details exist, so they are
 				// separated from the footer by a blank line.
-				if (fname + lname + homePhone != "")
+				if (name + location + phone != "")
 				{
-					homePhone = homePhone + "\n";
+					phone = phone + "\n";
 				}
-				msg = descr + "\n\n" + fname + lname + homePhone + "This message was automatically sent from PelviRio.";
+				msg = descr + "\n\n" + name + location + phone + "This message was automatically sent from PelviRio.";
 			}
 			// Like paging, a wait above 0 only schedules the mail. The stored msg is reused when
 			// it fires.
@@ -1199,9 +1199,9 @@ namespace ValbeVio
 			}
 			else
 			{
-				string unit;
-				string suite = GetResidentSuite(resId, out unit);
-				SendCS(suite, unit);
+				string zone;
+				string suite = GetResidentSuite(resId, out zone);
+				SendCS(suite, zone);
 			}
 		}
 	}

@@ -475,10 +475,10 @@ namespace ValbeVio {
                 int i;
                 int j;
                 int k;
-                int checkSum;
+                int bitValue;
                 int value;
                 int negator = ValbeVio.dongleMemAdd1;
-                int sum = 2;
+                int radix = 2;
                 // Byte 2 carries the board address. Values above 15 have the same offset removed
                 // that SetRelayStates and RequestRelayStates add when sending.
                 i = bt[2];
@@ -494,17 +494,17 @@ namespace ValbeVio {
                     value = bt[j];
                     for (k = 8; k >= 1; k += -1)
                     {
-                        checkSum = 1;
+                        bitValue = 1;
                         int exp = k - 1;
                         int relay = (j - 3) * 8 + k;
                         if (k > 1)
                         {
-                            checkSum = Convert.ToInt32(Math.Pow(sum, exp));
+                            bitValue = Convert.ToInt32(Math.Pow(radix, exp));
                         }
-                        if (value >= checkSum)
+                        if (value >= bitValue)
                         {
                             relayState[i, relay] = true;
-                            value = value - checkSum;
+                            value = value - bitValue;
                         }
                         else
                         {
@@ -813,13 +813,13 @@ namespace ValbeVio {
             Byte[] bytes = new Byte[4096];
             Int32 myBytes;
             string strData = "";
-            NetworkStream tmrStream = e.Argument as NetworkStream;
+            NetworkStream networkStream = e.Argument as NetworkStream;
             while (true)
             {
                 myBytes = 0;
                 try
                 {
-                    myBytes = tmrStream.Read(bytes, 0, 4096);
+                    myBytes = networkStream.Read(bytes, 0, 4096);
                 }
                 catch
                 {
@@ -968,7 +968,7 @@ namespace ValbeVio {
                         case "MOBI":
                             if (lastResId == Convert.ToInt64(str))
                             {
-                                // IM 407, IM 171 - cancel call on mobile app door release
+                                // cancel call on mobile app door release
                                 STRCancelCall();
                             }
                             break;

@@ -624,30 +624,30 @@ namespace ValbeVio
                         }
                     else
                         {
-                        String todo;
-                        long drID;
-                        long scSerial;
-                        Int32 baseID;
-                        Int32 cbWire;
-                        long lid;
-                        String sName;
-                        String rString;
-                        if (STRCardAccessAllowed(br[2], br[3], br[4], br[5], br[6], br[7], br[8], out todo, out drID, out scSerial, out baseID, out cbWire, out lid, out sName, out rString))
+                        String doorType;
+                        long strDoorAddr1;
+                        long strDoorAddr2;
+                        Int32 relay;
+                        Int32 doorSeconds;
+                        long resId;
+                        String location;
+                        String tagNumber;
+                        if (STRCardAccessAllowed(br[2], br[3], br[4], br[5], br[6], br[7], br[8], out doorType, out strDoorAddr1, out strDoorAddr2, out relay, out doorSeconds, out resId, out location, out tagNumber))
                             {
                             // "S" releases the door. Any other result sounds a reject tone, even
                             // though the tag itself was found.
-                            if (todo == "S")
-                                STRSendDoorRelease_SM333(drID, scSerial, baseID, cbWire);
+                            if (doorType == "S")
+                                STRSendDoorRelease_SM333(strDoorAddr1, strDoorAddr2, relay, doorSeconds);
                             else //"L"
                                 STRSendCardAccessTone(false, 0, br[2], br[3]); // gripe that door isn't authorized
                             
-                            DBLog(lid, "QwikAccess Tag", (sName + " [Tag:" + rString + "]").Trim());
+                            DBLog(resId, "QwikAccess Tag", (location + " [Tag:" + tagNumber + "]").Trim());
                             
                             }
                         else
                             {
                             STRSendCardAccessTone(false, 0, br[2], br[3]); // gripe that card isn't authorized
-                            DBLog(lid, "Invalid QwikAccess Tag", (sName + " [Tag:" + rString + "]").Trim());
+                            DBLog(resId, "Invalid QwikAccess Tag", (location + " [Tag:" + tagNumber + "]").Trim());
                             }
                         // Search mode runs alongside the normal access check, so a tag is both
                         // checked and reported to the search.
@@ -676,29 +676,29 @@ namespace ValbeVio
                 else if (br[1] == 52) // code access
                     {
                     STRSendOK();
-                    String todo;
-                    long drID;
-                    long scSerial;
-                    Int32 baseID;
-                    Int32 cbWire;
-                    long lid;
-                    String sName;
+                    String doorType;
+                    long strDoorAddr1;
+                    long strDoorAddr2;
+                    Int32 relay;
+                    Int32 doorSeconds;
+                    long resId;
+                    String location;
 
                     if (STRAccessCodeAllowed(br[2], br[3], br[4], br[5], br[6], br[7], br[8]
-                                            , out todo, out drID, out scSerial, out baseID, out cbWire, out lid, out sName))
+                                            , out doorType, out strDoorAddr1, out strDoorAddr2, out relay, out doorSeconds, out resId, out location))
                         {
-                        if (todo == "S")
-                            STRSendDoorRelease_SM333(drID, scSerial, baseID, cbWire);
+                        if (doorType == "S")
+                            STRSendDoorRelease_SM333(strDoorAddr1, strDoorAddr2, relay, doorSeconds);
                         else //"L"
                             STRSendCardAccessTone(false, 3, br[2], br[3]); // gripe that door isn't authorized
 
-                        DBLog(lid, "QwikAccess Code", sName);
+                        DBLog(resId, "QwikAccess Code", location);
                         }
                     else
                         {
                         STRSendCardAccessTone(false, 3, br[2], br[3]); // gripe that access code isn't authorized
 
-                        DBLog(lid, "Invalid QwikAccess Code", sName);
+                        DBLog(resId, "Invalid QwikAccess Code", location);
                         }
                     }
                 else if (br[1] == 153) // disconnect
@@ -982,7 +982,7 @@ namespace ValbeVio
                 {
                 String rVal = "";
                 String strTemp = "";
-                Char dik;
+                Char ch;
                 String cs = capcode + "A14" + msg;
                 // The sum starts at 31 and then adds every character of capcode + "A14" + message.
                 // The framing characters are not included.
@@ -990,8 +990,8 @@ namespace ValbeVio
                 int csv;
                 for (int i = 0; i < cs.Length; i++)
                     {
-                    dik = Convert.ToChar(cs.Substring(i, 1));
-                    cst += Convert.ToInt32(dik);
+                    ch = Convert.ToChar(cs.Substring(i, 1));
+                    cst += Convert.ToInt32(ch);
                     }
 
                 //should now be 3 byte cst
@@ -1009,8 +1009,8 @@ namespace ValbeVio
                     csv = Convert.ToInt32("0x" + cs, 16);
                     // Each hex digit d becomes the character 0x30 + d, so 0-9 give '0'-'9' and A-F
                     // give ':' through '?'. For example, 0xA gives ':'.
-                    dik = Convert.ToChar(csv + 0x30);
-                    cs = dik.ToString();
+                    ch = Convert.ToChar(csv + 0x30);
+                    cs = ch.ToString();
 
                     //at this point, cs is the number of the spot in the checksum
                     rVal += cs;
