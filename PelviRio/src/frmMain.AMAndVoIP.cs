@@ -195,8 +195,8 @@ namespace PelviRio
             {
                 sendData += GlobalClass.termAM;
 
-                UTF8Encoding Encryptor = new System.Text.UTF8Encoding();
-                Byte[] encodedData = Encryptor.GetBytes(sendData);
+                UTF8Encoding encoding = new System.Text.UTF8Encoding();
+                Byte[] encodedData = encoding.GetBytes(sendData);
 
                 // Send stream
                 amStream.Write(encodedData, 0, encodedData.Length);
@@ -563,7 +563,7 @@ namespace PelviRio
                         RemoteCam cam = (RemoteCam)de.Value;
                         if (cam.id == remoteCamId)
                         {
-                            tempFile = TakePhoto((AxVideoCap)cam, cam.cameraLoc, quality);
+                            tempFile = TakePhoto(cam, cam.cameraLoc, quality);
                             break;
                         }
                     }
@@ -778,8 +778,7 @@ namespace PelviRio
                         // Scales to a height of 50 and keeps the aspect ratio with integer maths.
                         // For example, a 200x100 logo becomes 100x50.
                         int width = height * installerLogo.Width / installerLogo.Height;
-                        Size newSize = new Size(width, height);
-                        installerLogo = new Bitmap(installerLogo, newSize);
+                        installerLogo = new Bitmap(installerLogo, new Size(width, height));
                     }
                 }
                 else
@@ -901,7 +900,7 @@ namespace PelviRio
             {
                 // Start trying to connect at port number 7000
                 int voipLinePort = 7000;
-                int bitsTried = 0;
+                int failedTries = 0;
 
                 string MyIp = vaxVoip.GetMyIP();
 
@@ -917,7 +916,7 @@ namespace PelviRio
                             VoIPError();
                             break;
                         }
-                        bitsTried++;
+                        failedTries++;
                         // i-- retries the same line, and the port advance below moves it to the
                         // next even port. If line 0 fails at 7000, it is tried again at 7002.
                         i--;
@@ -925,7 +924,7 @@ namespace PelviRio
                     voipLinePort += 2;
                     // Counts failed tries only. Opening stops after voipLines + 1000 failures, so
                     // it cannot loop forever.
-                    if (bitsTried >= voipLines + 1000)
+                    if (failedTries >= voipLines + 1000)
                     {
                         GlobalClass.Log("OpenLines - Unable to open RTP communication port");
                         success = false;

@@ -611,8 +611,8 @@ namespace PelviRio
                                 {
                                     txtNotes1.ReadOnly = true;
                                 }
-                                ToolTip juicetip = new ToolTip();
-                                juicetip.SetToolTip(picNotes, "Click to view Tenant Notes.");
+                                ToolTip ntt = new ToolTip();
+                                ntt.SetToolTip(picNotes, "Click to view Tenant Notes.");
                             }
                         }
 

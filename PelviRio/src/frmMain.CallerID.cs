@@ -198,13 +198,13 @@ namespace PelviRio
                         cq.forwardedCallLogId = dr.GetInt64(5);
                     }
                     if (!dr.IsDBNull(6)) { 
-                        cq.strCallAddr1 = dr.GetString(6).ToString();
+                        cq.strCallAddr1 = dr.GetString(6);
                     }
                     if (!dr.IsDBNull(7)) { 
-                        cq.strCallAddr2 = dr.GetString(7).ToString();
+                        cq.strCallAddr2 = dr.GetString(7);
                     }
                     if (!dr.IsDBNull(8)) { 
-                        cq.voipCallId = dr.GetString(8).ToString();
+                        cq.voipCallId = dr.GetString(8);
                     }
                     if (!dr.IsDBNull(9)) { 
                         cq.strTT33Id = dr.GetInt16(9);

@@ -872,8 +872,7 @@ namespace PelviRio
 
         private void SendPage(String capcode, String msg)
         {
-            String pageMsg = "SPAG " + capcode + GlobalClass.sepChar + msg;
-            SendStream(pageMsg);
+            SendStream("SPAG " + capcode + GlobalClass.sepChar + msg);
         }
 
         #region Door Monitoring

@@ -740,8 +740,7 @@ namespace PelviRio
                     }
                     if (chkMobileApp.Checked)
                     {
-                        string msg3 = txtMessage.Text;
-                        SendTextMessage(residentId, msg3);
+                        SendTextMessage(residentId, txtMessage.Text);
                     }
                 }
                 else
@@ -797,8 +796,7 @@ namespace PelviRio
                     row[1] = datestr;
                     row[2] = "";
                     row[3] = id.ToString();
-                    ListViewItem lvi = new ListViewItem(row);
-                    lstPackages.Items.Add(lvi);
+                    lstPackages.Items.Add(new ListViewItem(row));
                 }
                 myreader.Close();
                 myreader.Dispose();

@@ -482,8 +482,7 @@ namespace PelviRio
 			// The interval reaches the next minute boundary. At 12:00:45 it is (60 − 45) × 1000 =
 			// 15000 ms, so the displayed time changes close to the minute edge.
 			int seconds = DateTime.Now.Second;
-			int interval = (60 - seconds) * 1000;
-			tmrClock.Interval = interval;
+			tmrClock.Interval = (60 - seconds) * 1000;
 
 			tmrClock.Enabled = true;
 		}

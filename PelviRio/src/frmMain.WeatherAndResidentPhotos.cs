@@ -384,8 +384,7 @@ namespace PelviRio
                     // it, whatever its width.
                     float sizeTmp = 0;
                     Graphics g = this.CreateGraphics();
-                    SizeF sizef = g.MeasureString(weatherTmp, new Font("Arial", 46));
-                    sizeTmp = sizef.Width;
+                    sizeTmp = g.MeasureString(weatherTmp, new Font("Arial", 46)).Width;
                     g.Dispose();
                     e.Graphics.DrawString("°", new Font("Arial", 20), Brushes.White, new PointF(left + 112 + sizeTmp, top + 62 - 23));
 
@@ -755,7 +754,7 @@ namespace PelviRio
                     }
                     else
                     {
-                        rows = Convert.ToInt32((addCount + 1) / cnt);
+                        rows = (addCount + 1) / cnt;
                         rows++;
                     }
                 }
@@ -1181,8 +1180,7 @@ namespace PelviRio
             {
                 // Uses the bounds of the screen the form is on. If that fails, it falls back to
                 // the primary screen's working area, which excludes the taskbar.
-                Rectangle r = Screen.FromControl(this).Bounds;
-                returnValue = r.Width;
+                returnValue = Screen.FromControl(this).Bounds.Width;
             }
             catch
             {
@@ -1197,8 +1195,7 @@ namespace PelviRio
             int returnValue;
             try
             {
-                Rectangle r = Screen.FromControl(this).Bounds;
-                returnValue = r.Height;
+                returnValue = Screen.FromControl(this).Bounds.Height;
             }
             catch
             {

@@ -884,16 +884,16 @@ namespace PelviRio
             {
                 if (langButtons.Count > 0)
                 {
-                    // The current language gets no button, so "master" counts only the drawn
+                    // The current language gets no button, so "slot" counts only the drawn
                     // buttons. CheckLanguageButton must count the same way for hit-testing to
                     // match.
-                    int master = 0;
+                    int slot = 0;
                     for (int i = 0; i < langButtons.Count; i++)
                     {
                         if (langButtons[i].ToLower() != language.currentLang.ToLower())
                         {
-                            DrawLanguageButton(e, langButtons[i], master);
-                            master++;
+                            DrawLanguageButton(e, langButtons[i], slot);
+                            slot++;
                         }
                     }
                 }
@@ -936,7 +936,7 @@ namespace PelviRio
                 bY += (b * bH);
 
                 e.Graphics.DrawImage(PelviRio.Properties.Resources.rightButtonGray_225x50, iW - 224 + hideX, bY);
-                e.Graphics.DrawImage((Image)language.GetFlag(lang), iW - 224 + 9 + hideX, bY + 9);
+                e.Graphics.DrawImage(language.GetFlag(lang), iW - 224 + 9 + hideX, bY + 9);
                 s.Alignment = StringAlignment.Near;
                 s.LineAlignment = StringAlignment.Center;
                 f = new Font("Microsoft Sans Serif", fontSize);
