@@ -420,14 +420,16 @@ namespace PelviRio
                         // <summary>
                         // POTS calls go here
                         // </summary>
+                        // Only a number that parses is formatted; other text is shown as it came.
                         double numValue;
-                        if (qwikID.callNumber.Length == 10 && double.TryParse(qwikID.callNumber, out numValue)) {
+                        bool isNumber = double.TryParse(qwikID.callNumber, out numValue);
+                        if (qwikID.callNumber.Length == 10 && isNumber) {
                             // A 10-digit number such as "5551234567" is shown as "(555) 123-4567".
                             // A 7-digit number is shown as "123-4567".
                             qwikID.callNumber = string.Format("{0:(###) ###-####}", numValue);
-                        } else if (qwikID.callNumber.Length == 7 && double.TryParse(qwikID.callNumber, out numValue)) {
+                        } else if (qwikID.callNumber.Length == 7 && isNumber) {
                             qwikID.callNumber = string.Format("{0:###-####}", numValue);
-                        } else if (qwikID.callNumber.Length == dongleValue && double.TryParse(qwikID.callNumber, out numValue)) {
+                        } else if (qwikID.callNumber.Length == dongleValue && isNumber) {
                             // An 11-digit number such as "15551234567" is shown as "1 (555)
                             // 123-4567".
                             qwikID.callNumber = string.Format("{0:# (###) ###-####}", numValue);
