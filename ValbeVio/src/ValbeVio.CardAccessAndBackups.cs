@@ -356,6 +356,8 @@ namespace ValbeVio
             }
             catch
             {
+                // A check that fails, such as a null date or day column, refuses access.
+                allowed = false;
             }
             finally
             {
@@ -543,6 +545,8 @@ namespace ValbeVio
             }
             catch
             {
+                // A check that fails, such as a null date or day column, refuses access.
+                allowed = false;
             }
             finally
             {

@@ -251,6 +251,12 @@ namespace PelviRio.Tests
                 f.schedTag.day[((int)DateTime.Today.DayOfWeek + 6) % 7].Checked = false;
                 f.SaveTag();
                 Assert.False((bool)Check("STRCardAccessAllowed", 18L, 52L, 1L, 18L, 52L, 171L, 120L)[0]);
+
+                // Dates on with no start date: the check that fails refuses the tag and the code.
+                frmMain.Exec("Update STRCardAccessTagLocations Set tagDays = 0, tagDates = 1, tagStartDate = Null");
+                frmMain.Exec("Update TenantAccess Set codeDates = 1, codeStartDate = Null");
+                Assert.False((bool)Check("STRCardAccessAllowed", 18L, 52L, 1L, 18L, 52L, 171L, 120L)[0]);
+                Assert.False((bool)Check("STRAccessCodeAllowed", 18L, 52L, 0x12L, 0x03L, 0x5FL, 0xFFL, 0xFFL)[0]);
             }, int.Parse(HubGlobal.sqlPort), HubGlobal.sqlPwd);
         }
 
