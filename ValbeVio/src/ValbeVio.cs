@@ -917,7 +917,7 @@ namespace ValbeVio
         private bool CheckPassword(string password)
         {
             bool result = false;
-            if (string.Equals(password, GlobalClass.sqlPwd, StringComparison.Ordinal))
+            if (password != "" && string.Equals(password, GlobalClass.sqlPwd, StringComparison.Ordinal))
             {
                 result = true;
             }

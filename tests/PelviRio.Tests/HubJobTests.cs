@@ -18,6 +18,7 @@ using HandleClient = hub::ValbeVio.HandleClient;
 using GlobalClass = hub::ValbeVio.GlobalClass;
 using DBUpgrade = hub::ValbeVio.DBUpgrade;
 using SQLSelect = hub::ValbeVio.SQLSelect;
+using WinRegistry = hub::ValbeVio.WinRegistry;
 
 namespace PelviRio.Tests
 {
@@ -109,6 +110,14 @@ namespace PelviRio.Tests
             Send(s, "PASS " + GlobalClass.sqlPwd + "x:AEStr");
             Assert.Equal(new[] { "PASS false" }, Messages(s, ":AEStr", 1));
             Assert.Equal(0, s.Read(new byte[1], 0, 1)); // and the hub hangs up
+
+            // With no password set at the hub, an empty one is refused as well.
+            object password = WinRegistry.GetRegistryKey("sqlPWDq");
+            WinRegistry.SetRegistryKey("sqlPWDq", "");
+            undo.Add(() => WinRegistry.SetRegistryKey("sqlPWDq", password));
+            s = Client(new Hashtable(), 2);
+            Send(s, "EDIT:AEStrPASS:AEStr");
+            Assert.Equal(new[] { "CONN PelviRio Hub v1.0.0" + Environment.NewLine, "EDIT", "PASS false" }, Messages(s, ":AEStr", 3));
         }
 
         [Fact]
