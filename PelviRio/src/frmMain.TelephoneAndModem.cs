@@ -216,10 +216,11 @@ namespace PelviRio
                             AddCallToQueue(3);
                             WaitInQueue(3);
                             // WaitInQueue returns early when the visitor closes the status panel.
-                            // In that case the call is dropped, except for panel calls, which
-                            // carry on.
+                            // In that case the call is dropped and its queue row removed, except
+                            // for panel calls, which carry on.
                             if (!pnlStatus.Visible && !panelCall)
                             {
+                                RemoveCallFromQueue();
                                 return;
                             }
 

@@ -165,6 +165,15 @@ namespace PelviRio.Tests
             Run("", (st, hub) =>
             {
                 st.Call("ContactSelected", 1L, "R", false, false);   // Ann Baker picked in the directory
+                // Another lobby holds line 3: the visitor closes the panel while waiting, and only its row stays.
+                st.Exec("Insert Into CallQueue (entryId, line) Values (2, 3)");
+                System.Windows.Forms.Timer close = new System.Windows.Forms.Timer { Interval = 1500 };
+                close.Tick += delegate { close.Dispose(); Click(st, "cmdStatusCancel"); };
+                close.Start();
+                Click(st, "cmdCall1");
+                Assert.Null(Scalar("Select line From CallQueue Where entryId = 1"));
+                st.Exec("Delete From CallQueue");
+                st.Call("ContactSelected", 1L, "R", false, false);
                 Click(st, "cmdCall1");
                 Assert.Equal(Msg("CALL 1", 1, 2, 5, 1), hub.Expect("CALL"));
                 Assert.Equal(3, Convert.ToInt32(Scalar("Select line From CallQueue Where entryId = 1")));
