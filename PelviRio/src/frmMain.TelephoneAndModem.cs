@@ -391,10 +391,11 @@ namespace PelviRio
 
                 if (tmrCallTag == 0)
                 {
-                    // These two assignments are not marshalled through Invoke, unlike the tag 1
-                    // branch.
-                    lblStatus.Text = language.GetText(18);
-                    picHandset.Visible = false;
+                    this.Invoke(new EventHandler(delegate
+                    {
+                        lblStatus.Text = language.GetText(18);
+                        picHandset.Visible = false;
+                    }));
                 }
                 else if (tmrCallTag == 1)
                 {
