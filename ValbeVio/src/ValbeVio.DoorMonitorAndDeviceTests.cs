@@ -89,10 +89,9 @@ namespace ValbeVio {
                 msg = descr + "\n\n" + name + location + phone + "This message was automatically sent from PelviRio.";
             }
             // With a wait time the mail is queued instead of sent. The timer later calls back in
-            // with a wait of zero and family false, so a delayed send always uses the per-input
-            // recipient list.
+            // with a wait of zero and the same family flag.
             if (emailWaitSec > 0) {
-                var emailTimer = new STREmailTimer(inputNum, email, resId, descr, msg);
+                var emailTimer = new STREmailTimer(inputNum, email, resId, descr, msg) { family = family };
                 strEmailTimers.Add(emailTimer);
                 emailTimer.Elapsed += EmailTimer_Tick;
                 emailTimer.Interval = emailWaitSec * 1000;
@@ -129,7 +128,7 @@ namespace ValbeVio {
             try {
                 var t = (STREmailTimer)source;
                 t.Enabled = false;
-                STRSendEmail(t.inputNum, t.email, t.resId, t.descr, false, 0, t.msg);
+                STRSendEmail(t.inputNum, t.email, t.resId, t.descr, t.family, 0, t.msg);
                 strEmailTimers.Remove(t);
                 t.Dispose();
             } catch (Exception ex) {

@@ -1050,7 +1050,7 @@ namespace ValbeVio
 			// it fires.
 			if (emailWaitSec > 0)
 			{
-				InovonicsEmailTimer t = new InovonicsEmailTimer(deviceId, callType, email, resId, descr, msg);
+				InovonicsEmailTimer t = new InovonicsEmailTimer(deviceId, callType, email, resId, descr, msg) { family = family };
 				inovonicsEmailTimers.Add(t);
 				t.Elapsed += new ElapsedEventHandler(InovonicsEmailTimer_Tick);
 				t.Interval = emailWaitSec * 1000;
@@ -1112,7 +1112,7 @@ namespace ValbeVio
 			{
 				InovonicsEmailTimer t = (InovonicsEmailTimer)source;
 				t.Enabled = false;
-				InovonicsSendEmail(t.deviceId, t.callType, t.email, t.resId, t.descr, false, 0, t.msg);
+				InovonicsSendEmail(t.deviceId, t.callType, t.email, t.resId, t.descr, t.family, 0, t.msg);
 				inovonicsEmailTimers.Remove(t);
 				t.Dispose();
 			}

@@ -203,6 +203,8 @@ namespace ValbeVio
             get { return m_msg; }
             set { m_msg = value; }
         }
+
+        public bool family { get; set; }
     }
 
     internal class InovonicsPagerTimer : System.Timers.Timer
@@ -328,6 +330,8 @@ namespace ValbeVio
             get { return m_msg; }
             set { m_msg = value; }
         }
+
+        public bool family { get; set; }
     }
 
     internal class GlobalClass
