@@ -1066,11 +1066,11 @@ namespace ValbeVio
         {
             try
             {
-                // Queued so callers don't wait on serial I/O. This catch covers only the queuing;
-                // SendCST catches its own errors.
+                // Queued so callers don't wait on serial I/O, one send at a time on the shared port.
+                // This catch covers only the queuing; SendCST catches its own errors.
                 ThreadPool.QueueUserWorkItem(delegate
                 {
-                    SendCST(suite, zone);
+                    lock (spCS) SendCST(suite, zone);
                 });
             }
             catch (Exception e)
